@@ -1894,6 +1894,7 @@ namespace norlatec.iKeyHelper
 			base.StartPosition = FormStartPosition.CenterScreen;
 			this.Text = "中国国际贸易单一窗口助手";
 			base.FormClosing += new FormClosingEventHandler(this.HelperMainForm_FormClosing);
+			base.Load += new EventHandler(this.HelperMainForm_Load);
 			this.contextMenuStrip1.ResumeLayout(false);
 			((ISupportInitialize)this.pictureBox2).EndInit();
 			((ISupportInitialize)this.pictureBox3).EndInit();

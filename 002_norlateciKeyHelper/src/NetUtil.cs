@@ -78,6 +78,10 @@ namespace norlatec.iKeyHelper
         /// </summary>
         public bool SocketWithSSLCheck()
         {
+            // Mono sets up its TLS provider under two locks that the certificate and the SslStream
+            // code take in opposite order; setting it up here, on one thread, keeps the two ends
+            // below from deadlocking.
+            new SslStream(new MemoryStream()).Dispose();
             int port = this.GetFirstAvailablePort();
             ServerDelegate workerMethod = new ServerDelegate(this.ServerMethod);
             IAsyncResult serverResult = workerMethod.BeginInvoke(port, null, null);

@@ -284,9 +284,9 @@ namespace norlatec.iKeyHelper
             string[] keyNames = parentKey.GetSubKeyNames();
             foreach(string t in keyNames)
             {
-                // The match is an ordinal, case-sensitive substring test. An empty keyName matches
-                // every subkey.
-                if(t.IndexOf(keyName) >= 0)
+                // The match is a substring test that ignores case, as registry key names do. An
+                // empty keyName matches every subkey.
+                if(t.IndexOf(keyName, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     // The keys are opened read-only and are not closed here. Ownership passes to
                     // the list.
