@@ -20,6 +20,13 @@ namespace iKeyHelper.Tests
             Environment.SetEnvironmentVariable("PATH", Ui.Repo("stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("STUBS_LOG", StubsLog);
             Directory.CreateDirectory(Path.GetDirectoryName(ChromeExe));
+            // xunit's AppDomain gives BaseDirectory without its trailing separator, and NetUtil
+            // joins the certificate names straight to it.
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string name in new[] { "renlera.pfx", "renlera.cer" })
+            {
+                File.Copy(Path.Combine(dir, name), dir + name, true);
+            }
         }
 
         public static string Log()

@@ -15,74 +15,18 @@ using Xunit;
 
 namespace iKeyHelper.Tests
 {
-    /// <summary>
-    /// Answers every message box that the program opens, from any thread, and keeps its text.
-    /// </summary>
-    public sealed class Dialogs : IDisposable
+    public static class Ui
     {
-        private readonly List<string> texts = new List<string>();
-        private readonly Thread thread;
-        private volatile bool stop;
-        public volatile DialogResult Answer;
-
-        public Dialogs(DialogResult answer = DialogResult.OK)
-        {
-            Answer = answer;
-            thread = new Thread(Watch) { IsBackground = true };
-            thread.Start();
-        }
-
-        public string[] Texts
-        {
-            get { lock (texts) return texts.ToArray(); }
-        }
-
-        private void Watch()
-        {
-            var seen = new HashSet<Form>();
-            while (!stop)
-            {
-                try
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                    {
-                        if (f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && seen.Add(f))
-                        {
-                            string text = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
-                            lock (texts) texts.Add(text);
-                            Console.WriteLine("[对话框] " + text);
-                            DialogResult answer = Answer;
-                            f.BeginInvoke((Action)(() => { f.DialogResult = answer; f.Close(); }));
-                        }
-                    }
-                }
-                catch (InvalidOperationException)
-                {
-                    // OpenForms changed while it was read; look again.
-                }
-                Thread.Sleep(50);
-            }
-        }
-
         /// <summary>
         /// Pumps this thread's messages until a message box containing part was answered.
         /// </summary>
-        public string WaitFor(string part, int seconds = 30)
+        public static string WaitFor(this Dialogs dialogs, string part, int seconds = 30)
         {
             string found = null;
-            Ui.Until(() => (found = Texts.FirstOrDefault(t => t.Contains(part))) != null, seconds);
+            Until(() => (found = dialogs.Texts.FirstOrDefault(t => t.Contains(part))) != null, seconds);
             return found;
         }
 
-        public void Dispose()
-        {
-            stop = true;
-            thread.Join();
-        }
-    }
-
-    public static class Ui
-    {
         public static void Until(Func<bool> done, int seconds = 60)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
