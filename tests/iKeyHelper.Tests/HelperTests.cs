@@ -15,16 +15,12 @@ namespace iKeyHelper.Tests
 
         public HelperTests()
         {
-            File.Delete(sceneFile);
-            Machine.Windows(10, 0, "Professional");
-            Machine.Chrome("120.0.6099.110");
-            Ui.Setting("IKeyHelperCheckUpdateUrl", "");
-            Ui.Setting("IKeyCheckUpdateUrl", "");
+            Machine.Standard();
         }
 
         public void Dispose()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
+            Ui.CloseForms();
         }
 
         private static string[] Rows(HelperMainForm form)

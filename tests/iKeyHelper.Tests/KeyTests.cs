@@ -18,16 +18,12 @@ namespace iKeyHelper.Tests
 
         public KeyTests()
         {
-            File.Delete(AppDomain.CurrentDomain.BaseDirectory + "scene.dat");
-            Machine.Windows(10, 0, "Professional");
-            Machine.Chrome("120.0.6099.110");
-            Ui.Setting("IKeyHelperCheckUpdateUrl", "");
-            Ui.Setting("IKeyCheckUpdateUrl", "");
+            Machine.Standard();
         }
 
         public void Dispose()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
+            Ui.CloseForms();
             Machine.KeyStub("uninstall");
         }
 

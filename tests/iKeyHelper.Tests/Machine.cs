@@ -29,6 +29,19 @@ namespace iKeyHelper.Tests
             }
         }
 
+        /// <summary>
+        /// The PC as the jobs find it: Windows 10, a supported Chrome, no scene saved, no update
+        /// server.
+        /// </summary>
+        public static void Standard()
+        {
+            File.Delete(AppDomain.CurrentDomain.BaseDirectory + "scene.dat");
+            Windows(10, 0, "Professional");
+            Chrome("120.0.6099.110");
+            Ui.Setting("IKeyHelperCheckUpdateUrl", "");
+            Ui.Setting("IKeyCheckUpdateUrl", "");
+        }
+
         public static string Log()
         {
             return File.Exists(StubsLog) ? File.ReadAllText(StubsLog) : "";

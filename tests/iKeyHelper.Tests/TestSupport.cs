@@ -48,6 +48,11 @@ namespace iKeyHelper.Tests
             return Field<Dictionary<string, ListBoxItemEx>>(form, "map");
         }
 
+        public static void CloseForms()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
+        }
+
         public static void Click(HelperMainForm form, string button)
         {
             ((Button)form.Controls[button]).PerformClick();

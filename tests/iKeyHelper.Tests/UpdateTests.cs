@@ -20,11 +20,9 @@ namespace iKeyHelper.Tests
 
         public UpdateTests()
         {
-            File.Delete(AppDomain.CurrentDomain.BaseDirectory + "scene.dat");
+            Machine.Standard();
             File.Delete(Machine.StubsLog);
             Directory.CreateDirectory(desktop);
-            Machine.Windows(10, 0, "Professional");
-            Machine.Chrome("120.0.6099.110");
             Ui.Setting("IKeyHelperCheckUpdateUrl", server.Url + "helper.json");
             Ui.Setting("IKeyCheckUpdateUrl", server.Url + "ikey.json");
             lock (server.Files) server.Files["iKeySetup.exe"] = File.ReadAllBytes(Ui.Repo("stubs", "update", "iKeySetup.exe"));
@@ -32,7 +30,7 @@ namespace iKeyHelper.Tests
 
         public void Dispose()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
+            Ui.CloseForms();
             server.Dispose();
             Machine.KeyStub("uninstall");
             Ui.Setting("WssHostName", "localhost");
