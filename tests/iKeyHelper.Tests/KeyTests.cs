@@ -39,7 +39,7 @@ namespace iKeyHelper.Tests
         {
             Machine.InstallKey(Card);
             var map = Ui.Map(Checked());
-            Assert.All(new[] { "01", "24", "02", "03", "21", "11", "12", "13" }, id => Assert.Equal(0, map[id].ErrorFlag));
+            Assert.All(new[] { "01", "24", "02", "03", "21", "11", "12", "13" }, id => Assert.True(map[id].ErrorFlag == 0, id + ": " + map[id].ErrMsg));
             Assert.Equal("加密通信正常.", map["02"].Result);
             Assert.Equal("卡控件安装正常!安装包版本:1.0.0.0版", map["11"].Result);
             Assert.Equal("安全控件服务正常!", map["12"].Result);
