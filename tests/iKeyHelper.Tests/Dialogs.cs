@@ -38,19 +38,20 @@ namespace iKeyHelper.Tests
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
                     {
-                        if (f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && seen.Add(f))
+                        if (f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && !seen.Contains(f))
                         {
+                            DialogResult answer = Answer;
+                            f.BeginInvoke((Action)(() => { f.DialogResult = answer; f.Close(); }));
+                            seen.Add(f);
                             string text = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
                             lock (texts) texts.Add(text);
                             Console.WriteLine("[对话框] " + text);
-                            DialogResult answer = Answer;
-                            f.BeginInvoke((Action)(() => { f.DialogResult = answer; f.Close(); }));
                         }
                     }
                 }
                 catch (InvalidOperationException)
                 {
-                    // OpenForms changed while it was read; look again.
+                    // OpenForms changed while it was read, or the box is not ready yet; look again.
                 }
                 Thread.Sleep(50);
             }

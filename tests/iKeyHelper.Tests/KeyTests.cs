@@ -162,9 +162,10 @@ namespace iKeyHelper.Tests
             Ui.Until(Machine.Listening, 10);
 
             // A service whose program is gone is reinstalled, and still does not start.
+            Machine.StopKeyService();
             File.Delete(Path.Combine(Machine.KeyDir, "CnRenlera.Pub.WebSocketServer.exe"));
             Assert.Equal("[对话框] 重启服务失败!", RestartServerOption());
-            Assert.Equal(-1, new IKeyUtil().IsServiceStatusOK());
+            Assert.False(Machine.Listening());
         }
     }
 }
