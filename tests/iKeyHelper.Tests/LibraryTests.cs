@@ -46,6 +46,7 @@ namespace iKeyHelper.Tests
         /// </summary>
         private static object Post(IDictionary<string, object> form, string retType, byte[] reply, out string contentType, out string body)
         {
+            Ui.NoFormsContext();
             int port = FreePort();
             using (var listener = new HttpListener())
             {
