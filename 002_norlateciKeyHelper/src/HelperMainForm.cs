@@ -361,7 +361,7 @@ namespace norlatec.iKeyHelper
 
 		public void ShowErrBox(ListBoxItemEx item, bool bShow)
 		{
-			if (this.pictureBox1.InvokeRequired)
+			if (base.InvokeRequired)
 			{
 				ShowErrBoxCallback method = this.ShowErrBox;
 				this.Invoke(method, new object[]
@@ -1587,7 +1587,7 @@ namespace norlatec.iKeyHelper
 			this.notifyIcon1.Icon = (Icon)componentResourceManager.GetObject("notifyIcon1.Icon");
 			this.notifyIcon1.Text = "单一窗口\r\n安全组件助手";
 			this.notifyIcon1.Visible = true;
-			this.notifyIcon1.Click += new EventHandler(this.notifyIcon1_MouseClick);
+			this.notifyIcon1.MouseClick += new MouseEventHandler(this.notifyIcon1_MouseClick);
 			this.contextMenuStrip1.Items.AddRange(new ToolStripItem[]
 			{
 				this.ShowToolStripMenuItem,

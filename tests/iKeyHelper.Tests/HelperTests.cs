@@ -136,9 +136,11 @@ namespace iKeyHelper.Tests
             menu.PerformClick();
             Assert.False(form.Visible);
             Assert.Equal("显示", menu.Text);
-            // A left click on the tray icon shows the window again.
-            typeof(NotifyIcon).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(Ui.Field<NotifyIcon>(form, "notifyIcon1"), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+            // A left click on the tray icon shows the window again: Mono raises Click with plain
+            // EventArgs, then MouseClick.
+            var icon = Ui.Field<NotifyIcon>(form, "notifyIcon1");
+            typeof(NotifyIcon).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(icon, new object[] { EventArgs.Empty });
+            typeof(NotifyIcon).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(icon, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
             Assert.True(form.Visible);
             Assert.Equal("隐藏", menu.Text);
             form.Close();

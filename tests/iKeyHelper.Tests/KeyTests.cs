@@ -73,10 +73,8 @@ namespace iKeyHelper.Tests
                 Assert.Equal("组件的服务问题修复成功,请重启您的计算机!", dialogs.WaitFor("组件的服务"));
             }
             Ui.Until(Machine.Listening, 10);
-            // A second check in the same window after failed items crashes Mono here (SIGSEGV),
-            // so the new check runs in a new window.
-            form.Dispose();
-            form = Checked();
+            // The next check runs in the same window, as a user checks again.
+            Ui.Check(form, "check_btn", "13");
             Assert.Equal(0, Ui.Map(form)["12"].ErrorFlag);
             Assert.Equal(0, Ui.Map(form)["13"].ErrorFlag);
         }

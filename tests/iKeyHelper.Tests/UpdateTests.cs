@@ -123,8 +123,6 @@ namespace iKeyHelper.Tests
 
                 server.Json("ikey.json", "{\"UpdateUrl\":\"" + server.Url + "iKeySetup.exe\",\"Ver\":\"2.0\"}");
                 Ui.Setting("IKeyCheckUpdateUrl", server.Url + "ikey.json");
-                form.Dispose();
-                form = Ui.Open();
                 Ui.Check(form, "check_btn", "13");
                 Ui.Click(form, "fix_btn");
                 Ui.Until(() => dialogs.Texts.Length == 2);
