@@ -60,7 +60,7 @@ namespace norlatec.iKeyHelper
                         {
                             sv += ".0";
                         }
-                        return new System.Version(this.Version) > new System.Version(sv);
+                        return new System.Version(this.Version) >= new System.Version(sv);
                     }
                     else
                     {

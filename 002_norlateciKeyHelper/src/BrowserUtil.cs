@@ -455,10 +455,9 @@ namespace norlatec.iKeyHelper
                     }
                 }
             }
-            // Once the process check passes, this always returns 0. Files and folders that fail to
-            // delete are logged and collected in failedList, so the -2 and -3 results handled in
-            // CleanCache never come from this method.
-            return 0;
+            // Files and folders that fail to delete are logged and collected in failedList, and
+            // any of them gives -2.
+            return failedList.Count > 0 ? -2 : 0;
         }
 
         /// <summary>

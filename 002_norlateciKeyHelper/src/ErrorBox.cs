@@ -77,10 +77,16 @@ namespace norlatec.iKeyHelper
                     if (img != null)
                     {
                         e.Graphics.DrawImage(img, new Rectangle(x + 3, y, 36, 36));
+                        // The resource manager gives a new image on each call.
+                        img.Dispose();
                     }
                     // Centres the text under the icon at 13 px per character: a 4 character name
                     // gives (91 - 52) / 2 - 26 = -7. Orange is used only for flag 2.
-                    e.Graphics.DrawString(item.ShortName, new Font("微软雅黑", 10), item.ErrorFlag == 2 ? new SolidBrush(Color.FromArgb(255, 136, 9)) : new SolidBrush(Color.FromArgb(127, 127, 127)), new PointF(x + ((91 - item.ShortName.Length * 13) / 2) - 26, y + 35));
+                    using (Font font = new Font("微软雅黑", 10))
+                    using (SolidBrush brush = item.ErrorFlag == 2 ? new SolidBrush(Color.FromArgb(255, 136, 9)) : new SolidBrush(Color.FromArgb(127, 127, 127)))
+                    {
+                        e.Graphics.DrawString(item.ShortName, font, brush, new PointF(x + ((91 - item.ShortName.Length * 13) / 2) - 26, y + 35));
+                    }
                     x += 91;
                 }
             }

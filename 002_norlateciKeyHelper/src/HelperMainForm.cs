@@ -594,7 +594,7 @@ namespace norlatec.iKeyHelper
 				listBoxItemEx4.Result = "失败!";
 				listBoxItemEx4.ErrMsg = ex.Message;
 			}
-			this.InsertItemToListBox(listBoxItemEx4, 3);
+			this.InsertItemToListBox(listBoxItemEx4, (this.scene != 1) ? 3 : 2);
 			this.SetProgressBar(++num);
 			this.ShowErrBox(listBoxItemEx4, true);
 			ListBoxItemEx listBoxItemEx5 = new ListBoxItemEx("21", "", "检测浏览器环境", "浏览器", "检测是否安装了要求的浏览器种类或版本.", "L21");
@@ -812,7 +812,10 @@ namespace norlatec.iKeyHelper
 								"端口."
 							});
 						}
-						checkWebSocketDelegate.EndInvoke(asyncResult);
+						if (asyncResult.IsCompleted)
+						{
+							checkWebSocketDelegate.EndInvoke(asyncResult);
+						}
 					}
 					catch (Exception ex)
 					{
@@ -1045,8 +1048,15 @@ namespace norlatec.iKeyHelper
 							string page = this.GetPage(iKeyCheckUpdateUrl);
 							if (page != null && !string.IsNullOrEmpty(page))
 							{
-								UpdateInfo updateInfo = JsonConvert.DeserializeObject<UpdateInfo>(page);
-								text3 = updateInfo.UpdateUrl;
+								try
+								{
+									UpdateInfo updateInfo = JsonConvert.DeserializeObject<UpdateInfo>(page);
+									text3 = updateInfo.UpdateUrl;
+								}
+								catch (JsonException ex)
+								{
+									this.logger.WriteErrLog("FixProblems->更新信息格式错误,地址:" + iKeyCheckUpdateUrl, ex);
+								}
 							}
 						}
 						Clipboard.SetDataObject(text3);
@@ -1129,6 +1139,10 @@ namespace norlatec.iKeyHelper
 		private void Check(object sender, EventArgs e)
 		{
 			this.ShowWindow();
+			if (!this.check_btn.Enabled)
+			{
+				return;
+			}
 			this.scene = 0;
 			this.progressBar.Maximum = 8;
 			this.SaveScene(this.scene);
@@ -1140,6 +1154,10 @@ namespace norlatec.iKeyHelper
 		private void Check_Nocard(object sender, EventArgs e)
 		{
 			this.ShowWindow();
+			if (!this.check_nocard_btn.Enabled)
+			{
+				return;
+			}
 			this.scene = 1;
 			this.progressBar.Maximum = 3;
 			this.SaveScene(this.scene);
@@ -1326,6 +1344,7 @@ namespace norlatec.iKeyHelper
 						catch (Exception ex)
 						{
 							this.logger.WriteErrLog("IKeyUpdate->卡控件,更新错误!", ex);
+							this.ShowMessageBox("运行卡控件更新包出错!\r\n" + ex.Message, "错误:");
 						}
 					}
 				}
@@ -1340,7 +1359,16 @@ namespace norlatec.iKeyHelper
 				string page = this.GetPage(iKeyCheckUpdateUrl);
 				if (page != null && !string.IsNullOrEmpty(page))
 				{
-					UpdateInfo updateInfo = JsonConvert.DeserializeObject<UpdateInfo>(page);
+					UpdateInfo updateInfo;
+					try
+					{
+						updateInfo = JsonConvert.DeserializeObject<UpdateInfo>(page);
+					}
+					catch (JsonException ex)
+					{
+						this.logger.WriteErrLog("CheckIKeyUpdate->更新信息格式错误,地址:" + iKeyCheckUpdateUrl, ex);
+						return null;
+					}
 					Version version = new Version(this.FormatVerString(updateInfo.Ver));
 					Version version2 = new Version(this.FormatVerString(currVerStr));
 					if (version > version2 && this.map.ContainsKey("11"))
@@ -1375,7 +1403,16 @@ namespace norlatec.iKeyHelper
 			string page = this.GetPage(iKeyHelperCheckUpdateUrl);
 			if (page != null && !string.IsNullOrEmpty(page))
 			{
-				UpdateInfo updateInfo = JsonConvert.DeserializeObject<UpdateInfo>(page);
+				UpdateInfo updateInfo;
+				try
+				{
+					updateInfo = JsonConvert.DeserializeObject<UpdateInfo>(page);
+				}
+				catch (JsonException ex)
+				{
+					this.logger.WriteErrLog("CheckUpdate->更新信息格式错误,地址:" + iKeyHelperCheckUpdateUrl, ex);
+					return;
+				}
 				Version version = new Version(updateInfo.Ver);
 				string current_version = ConfigurationUtil.IKeyHelperVer();
 				Version version2 = new Version(current_version);

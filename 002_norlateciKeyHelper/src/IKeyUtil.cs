@@ -4,6 +4,7 @@ using System.ServiceProcess;
 using Renlera.PreInput.Utils.helper;
 using Microsoft.Win32;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace norlatec.iKeyHelper
@@ -58,6 +59,8 @@ namespace norlatec.iKeyHelper
                         // Errors here are ignored, for example when the service is already
                         // stopped. Start decides the outcome.
                         service.Stop();
+                        // Stop only asks the service to stop, and Start fails until it has.
+                        service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                     }
                     catch
                     {
@@ -100,8 +103,12 @@ namespace norlatec.iKeyHelper
                     psi.FileName = path + "InstallUtil.exe";
                     psi.Arguments = " /u \"" + path + "CnRenlera.Pub.WinService.exe\"";
                     Process pc = Process.Start(psi);
-                    pc.WaitForExit();
+                    // Standard output is read in the background while standard error is read
+                    // here, so neither pipe fills and stops the tool.
+                    Task<String> outTask = pc.StandardOutput.ReadToEndAsync();
                     String sErr = pc.StandardError.ReadToEnd();
+                    pc.WaitForExit();
+                    pc.Dispose();
                     // Any text on standard error counts as failure, even if the tool exited
                     // normally.
                     if (sErr != null && sErr.Trim().Length > 0)
@@ -111,7 +118,7 @@ namespace norlatec.iKeyHelper
                     }
                     else
                     {
-                        String sOut = pc.StandardOutput.ReadToEnd();
+                        String sOut = outTask.Result;
                         logger.WriteInfoLog("RestartServer->服务卸载成功." + sOut);
                         // Marks the service as removed so the install step below runs.
                         isServiceInstalled = false;
@@ -132,8 +139,10 @@ namespace norlatec.iKeyHelper
                     psi.FileName = path + "InstallUtil.exe";
                     psi.Arguments = "\"" + path + "CnRenlera.Pub.WinService.exe\"";
                     Process pc = Process.Start(psi);
-                    pc.WaitForExit();
+                    Task<String> outTask = pc.StandardOutput.ReadToEndAsync();
                     String sErr = pc.StandardError.ReadToEnd();
+                    pc.WaitForExit();
+                    pc.Dispose();
                     if (sErr != null && sErr.Trim().Length > 0)
                     {
                         logger.WriteInfoLog("RestartServer->服务安装报错:" + sErr);
@@ -141,7 +150,7 @@ namespace norlatec.iKeyHelper
                     }
                     else
                     {
-                        String sOut = pc.StandardOutput.ReadToEnd();
+                        String sOut = outTask.Result;
                         logger.WriteInfoLog("RestartServer->服务安装/重新安装成功!" + sOut);
                         // Passing false stops any further reinstall, so this recursion goes only
                         // one level deep.

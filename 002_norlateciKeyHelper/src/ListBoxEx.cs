@@ -74,6 +74,7 @@ namespace norlatec.iKeyHelper
                     if (img != null)
                     {
                         g.DrawImage(img, new Rectangle(r.X + 8, r.Y + 4, 32, 32));
+                        img.Dispose();
                     }
                     g.DrawString(item.Titel, this.titleFont, Brushes.Black, r.X + 48, r.Y + 9);
                     g.DrawString(item.Options == 1 ? "-" : "+", this.titleFont, blue, new RectangleF(670, r.Y, 40, r.Height), this.centered);

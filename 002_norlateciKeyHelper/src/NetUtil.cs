@@ -90,7 +90,15 @@ namespace norlatec.iKeyHelper
             System.Threading.Thread.Sleep(1000);
 
             ClientDelegate demoClient = new ClientDelegate(this.ClientMethod);
-            demoClient.Invoke(port);
+            try
+            {
+                demoClient.Invoke(port);
+            }
+            catch
+            {
+                // The client failed, for example at no free port (-1) or in its handshake.
+                return false;
+            }
 
             while (!serverResult.IsCompleted)
             {
@@ -164,6 +172,7 @@ namespace norlatec.iKeyHelper
             TcpListener tcpListener = new TcpListener(System.Net.IPAddress.Parse("127.0.0.1"), port);
             tcpListener.Start();
             TcpClient client = tcpListener.AcceptTcpClient();
+            tcpListener.Stop();
             String pwd = ConfigurationManager.AppSettings["CertPwd"];
             X509Certificate2 cert = new X509Certificate2(System.AppDomain.CurrentDomain.BaseDirectory + "renlera.pfx", pwd);
 
@@ -191,6 +200,8 @@ namespace norlatec.iKeyHelper
             }
             while (bytes != 0);
             String rcv = messageData.ToString();
+            // Closing the stream also closes the accepted connection.
+            sslStream.Close();
             // True only when the text received is exactly "W".
             return "W".Equals(rcv);
         }

@@ -88,6 +88,22 @@ namespace System.ServiceProcess
             }
         }
 
+        /// <summary>
+        /// Waits until the service is in the given state, and throws when the time runs out first.
+        /// </summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            DateTime end = DateTime.Now + timeout;
+            while (Status != desiredStatus)
+            {
+                if (DateTime.Now >= end)
+                {
+                    throw new TimeoutException("服务 " + ServiceName + " 未在时限内达到 " + desiredStatus);
+                }
+                System.Threading.Thread.Sleep(250);
+            }
+        }
+
         private Process[] Processes()
         {
             return Process.GetProcessesByName(Path.GetFileNameWithoutExtension(imagePath));

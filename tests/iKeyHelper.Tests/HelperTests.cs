@@ -81,6 +81,35 @@ namespace iKeyHelper.Tests
         }
 
         [Fact]
+        public void ATrayCheckWhileACheckRunsLeavesItAlone()
+        {
+            var form = Ui.Open();
+            Ui.Click(form, "check_btn");
+            // Item 02, the TLS check after 24, takes a second.
+            Ui.Until(() => Ui.Map(form).ContainsKey("24"), 30);
+            Ui.Field<ToolStripMenuItem>(form, "无卡用户环境检测ToolStripMenuItem").PerformClick();
+            Assert.True(Ui.Map(form).ContainsKey("24"));
+            Ui.Until(() => Ui.Map(form).ContainsKey("13") && Ui.Map(form)["13"].ErrorFlag != -1 && form.Controls["check_btn"].Enabled, 90);
+            Assert.Equal(11, Ui.Map(form).Count);
+            Assert.Equal(new byte[] { 0 }, File.ReadAllBytes(sceneFile));
+        }
+
+        [Fact]
+        public void TheTlsCheckFailsWithoutItsClientCertificate()
+        {
+            string cer = AppDomain.CurrentDomain.BaseDirectory + "renlera.cer";
+            File.Move(cer, cer + ".away");
+            try
+            {
+                Assert.False(new NetUtil().SocketWithSSLCheck());
+            }
+            finally
+            {
+                File.Move(cer + ".away", cer);
+            }
+        }
+
+        [Fact]
         public void ProblemsGoToTheStripWithTheirAdvice()
         {
             Machine.Windows(6, 0, "Ultimate");
@@ -191,7 +220,7 @@ namespace iKeyHelper.Tests
 
         [Theory]
         [InlineData("Chrome", "120.0.1", true)]
-        [InlineData("Chrome", "26.0.0.0", false)]
+        [InlineData("Chrome", "25.9", false)]
         [InlineData("IE", "11.0.9600", true)]
         [InlineData("IE", "9.0", false)]
         [InlineData("Opera", "99.0", false)]

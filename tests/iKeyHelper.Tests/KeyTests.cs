@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using norlatec.iKeyHelper;
 using Xunit;
@@ -108,6 +109,21 @@ namespace iKeyHelper.Tests
             }
             Assert.NotEqual(before, Process.GetProcessesByName("CnRenlera.Pub.WebSocketServer").Single().Id);
             Assert.True(Machine.Listening());
+        }
+
+        [Fact]
+        public void AReinstallReadsAllThatTheInstallToolPrints()
+        {
+            Machine.InstallKey(Card);
+            Machine.StopKeyService();
+            File.Delete(Path.Combine(Machine.KeyDir, "CnRenlera.Pub.WebSocketServer.exe"));
+            // More than a pipe holds.
+            string tool = Path.Combine(Machine.KeyDir, "InstallUtil.exe");
+            File.WriteAllText(tool, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' x\n");
+            Process.Start("chmod", "+x " + tool).WaitForExit();
+            var restart = Task.Run(() => new IKeyUtil().RestartServer(true));
+            Assert.True(restart.Wait(60000), "重装未结束");
+            Assert.False(restart.Result);
         }
 
         [Fact]

@@ -22,12 +22,29 @@ namespace iKeyHelper.Tests
             {
                 { "name", "say \"hi\"\nnext\tline \\ <b>" },
                 { "list", new object[] { 1, 2.5, true, null, "x" } },
+                { "ids", new List<int> { 7, 8 } },
                 { "中文 key", new Dictionary<string, object> { { "n", 3 } } }
             };
             var back = JSON.decode<Dictionary<string, object>>(JSON.encode(map));
             Assert.Equal(map["name"], back["name"]);
             Assert.Equal(new object[] { 1, 2.5, true, null, "x" }, (object[])back["list"]);
+            Assert.Equal(new object[] { 7, 8 }, (object[])back["ids"]);
             Assert.Equal(3, ((Dictionary<string, object>)back["中文 key"])["n"]);
+        }
+
+        [Fact]
+        public void JsonReadsSignedLongAndExponentNumbersInAnyCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new object[] { -1, -2.5, 1500.0, 1700000000000L }, JSON.decode<object[]>("[-1, -2.5, 1.5e+3, 1700000000000]"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Theory]
@@ -44,7 +61,9 @@ namespace iKeyHelper.Tests
         /// Serves one request on 127.0.0.1, hands its content type and body to the test and answers
         /// with the given bytes.
         /// </summary>
-        private static object Post(IDictionary<string, object> form, string retType, byte[] reply, out string contentType, out string body)
+        private static string requestLine;
+
+        private static object Post(IDictionary<string, object> form, string retType, byte[] reply, out string contentType, out string body, string method = "POST")
         {
             Ui.NoFormsContext();
             int port = FreePort();
@@ -56,13 +75,14 @@ namespace iKeyHelper.Tests
                 var server = new Thread(() =>
                 {
                     var ctx = listener.GetContext();
+                    requestLine = ctx.Request.HttpMethod + " " + ctx.Request.RawUrl;
                     ct = ctx.Request.ContentType;
                     using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) b = r.ReadToEnd();
                     ctx.Response.OutputStream.Write(reply, 0, reply.Length);
                     ctx.Response.Close();
                 });
                 server.Start();
-                object result = HttpUtils.HttpPost("http://127.0.0.1:" + port + "/up?x=1", null, form, retType);
+                object result = HttpUtils.HttpRequest("http://127.0.0.1:" + port + "/up?x=1", method, null, form, retType);
                 server.Join();
                 contentType = ct;
                 body = b;
@@ -83,11 +103,21 @@ namespace iKeyHelper.Tests
         public void HttpPostSendsAFormAndParsesJson()
         {
             string ct, body;
-            var form = new Dictionary<string, object> { { "name", "a b&c" }, { "ids", new[] { 1, 2 } } };
+            var form = new Dictionary<string, object> { { "name", "a b&c é" }, { "ids", new[] { 1, 2 } } };
             object r = Post(form, "json", Encoding.UTF8.GetBytes("{\"ok\":true}"), out ct, out body);
             Assert.StartsWith("application/x-www-form-urlencoded", ct);
-            Assert.Equal("name=a%20b%26c&__Json_.ids=%5B1%2C2%5D", body);
+            Assert.Equal("name=a%20b%26c%20%C3%A9&__Json_.ids=%5B1%2C2%5D", body);
             Assert.Equal(true, ((IDictionary<string, object>)r)["ok"]);
+        }
+
+        [Fact]
+        public void HttpGetSendsItsParametersInTheQuery()
+        {
+            string ct, body;
+            object r = Post(new Dictionary<string, object> { { "q", "é" } }, "text", Encoding.UTF8.GetBytes("好"), out ct, out body, "GET");
+            Assert.Equal("GET /up?x=1&q=%C3%A9", requestLine);
+            Assert.Equal("", body);
+            Assert.Equal("好", r);
         }
 
         [Fact]

@@ -61,7 +61,7 @@ namespace iKeyHelper.Tests
         }
 
         [Fact]
-        public void TheSameVersionIsReportedOnlyWhenAskedAndAServerThatIsDownBreaksNothing()
+        public void TheSameVersionIsReportedOnlyWhenAskedAndAServerThatIsDownOrNotJsonBreaksNothing()
         {
             server.Json("helper.json", "{\"UpdateUrl\":\"\",\"Ver\":\"1.0.0.0\"}");
             using (var dialogs = new Dialogs())
@@ -72,6 +72,11 @@ namespace iKeyHelper.Tests
                 Assert.Equal("您已经安装了1.0.0.0版本的\"小助手\"程序!\n该版本为当前最新版.", dialogs.WaitFor("最新版"));
                 Ui.Setting("IKeyHelperCheckUpdateUrl", "http://127.0.0.1:" + LibraryTests.FreePort() + "/helper.json");
                 Ui.Click(form, "check_update_btn");
+                Assert.Single(dialogs.Texts);
+                // A proxy's error page, at the start and when asked.
+                server.Json("helper.json", "<html>代理错误</html>");
+                Ui.Setting("IKeyHelperCheckUpdateUrl", server.Url + "helper.json");
+                Ui.Click(Ui.Open(), "check_update_btn");
                 Assert.Single(dialogs.Texts);
             }
         }
@@ -130,6 +135,25 @@ namespace iKeyHelper.Tests
             }
             Assert.Equal(new[] { "explorer.exe http://127.0.0.1:18231/iKeySetup.exe", "explorer.exe " + server.Url + "iKeySetup.exe" },
                 Machine.Log().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void AKeyUpdatePageThatIsNotJsonCountsAsNoUpdate()
+        {
+            server.Json("ikey.json", "<html>代理错误</html>");
+            Machine.InstallKey("42");
+            var form = Ui.Open();
+            Ui.Check(form, "check_btn", "13");
+            Assert.Equal("卡控件安装正常!安装包版本:1.0.0.0版", Ui.Map(form)["11"].Result);
+
+            // Without the key control, the fix falls back to the download address of the settings.
+            Machine.KeyStub("uninstall");
+            Ui.Check(form, "check_btn", "13");
+            using (var dialogs = new Dialogs())
+            {
+                Ui.Click(form, "fix_btn");
+                Assert.Contains("地址:[http://127.0.0.1:18231/iKeySetup.exe]", dialogs.WaitFor("未检测到安全组件"));
+            }
         }
 
         [Fact]

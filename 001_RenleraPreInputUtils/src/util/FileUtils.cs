@@ -73,6 +73,8 @@ namespace Renlera.PreInput.Utils.util
 			// Quotes in the path are backslash-escaped so the whole url stays one argument.
 			p.StartInfo.Arguments = "\"" + url.Replace("\"", "\\\"") + "\"";
 			p.Start();
+			// The started program runs on; only this handle to it is released.
+			p.Dispose();
 		}
 	}
 }

@@ -21,7 +21,12 @@ namespace Renlera.PreInput.Utils.util
 		public static Object HttpRequest(string url, string reqMethod, IDictionary<string, string> headers,
 		IDictionary<string, Object> reqParams, string retType)
 		{
-			// The request body is always written, even for GET; the verb defaults to POST.
+			// The verb defaults to POST. GET sends no body: its parameters go into the query.
+			bool isGet = "GET".Equals(reqMethod, StringComparison.OrdinalIgnoreCase);
+			if (isGet && reqParams != null && reqParams.Count > 0)
+			{
+				url += (url.IndexOf('?') >= 0 ? "&" : "?") + Encoding.UTF8.GetString(BuildFormDataRequestBody(reqParams));
+			}
 			WebRequest webrequest = WebRequest.Create(url);
 			webrequest.Method = reqMethod == null ? "POST" : reqMethod;
 			if (headers != null)
@@ -32,19 +37,18 @@ namespace Renlera.PreInput.Utils.util
 				}
 			}
 			
-			using (Stream os = webrequest.GetRequestStream())
+			// Ticks make the boundary differ between requests.
+			String bound = "---------------------------" + DateTime.Now.Ticks + "";
+			// ContentType is set before GetRequestStream, which starts the request.
+			webrequest.ContentType = HasFileParameter(reqParams) ? "multipart/form-data; boundary=" + bound : "application/x-www-form-urlencoded;charset=utf-8";
+			using (Stream os = isGet ? Stream.Null : webrequest.GetRequestStream())
 			{
 				if (HasFileParameter(reqParams))
 				{
-					// Ticks make the boundary differ between requests.
-					String bound = "---------------------------" + DateTime.Now.Ticks + "";
-					// ContentType is set after GetRequestStream has been called.
-					webrequest.ContentType = "multipart/form-data; boundary=" + bound;
 					WriteMultipartRequestBody(os, bound, reqParams);
 				}
 				else
 				{
-					webrequest.ContentType = "application/x-www-form-urlencoded;charset=utf-8";
 					WriteFormDataRequestBody(os, reqParams);
 				}
 			}
@@ -297,9 +301,9 @@ namespace Renlera.PreInput.Utils.util
 				// Letters and digits, plus * - . _, pass through; a space becomes %20, not '+'.
 				if (!('a' <= c && c <= 'z' || 'A' <= c && c <= 'Z' || '0' <= c && c <= '9'))
 				{
-					// Characters up to 255 are written as a single %XX, so 'é' gives %E9, while
-					// higher characters give their UTF-8 bytes.
-					if (c <= 255)
+					// ASCII characters are written as a single %XX, while others give their UTF-8
+					// bytes, so 'é' gives %C3%A9.
+					if (c <= 127)
 					{
 						switch (c)
 						{
@@ -318,10 +322,12 @@ namespace Renlera.PreInput.Utils.util
 					}
 					else
 					{
-						// Surrogate halves are encoded one at a time, so characters outside the
-						// BMP do not give their true UTF-8 bytes.
-						tmp[0] = (char)c;
+						// A surrogate pair is encoded as one character, giving its true UTF-8
+						// bytes.
+						int n = char.IsHighSurrogate(c) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]) ? 2 : 1;
+						tmp = text.ToCharArray(i, n);
 						byte[] bb = Encoding.UTF8.GetBytes(tmp);
+						i += n - 1;
 						for (int u = 0; u < bb.Length; u++)
 						{
 							sb.Append('%');

@@ -134,19 +134,26 @@ namespace Renlera.PreInput.Utils.util
 				{
 					if (i > 0) sb.Append(',');
 					// Keys that are valid identifiers are written bare unless forceQuoteName is
-					// set; quoted keys are not escaped.
+					// set; quoted keys are escaped as strings are.
 					if (!forceQuoteName && isValidID(key.ToString())) sb.Append(key).Append(':');
 					else
 					{
-						sb.Append('"').Append(key).Append('"').Append(':');
+						toJsString(sb, key.ToString(), '"');
+						sb.Append(':');
 					}
-					// forceQuoteName is not passed to nested values, so inner maps fall back to
-					// bare names.
-					encodeObject(sb, m[key]);
+					// forceQuoteName is passed to nested values, so inner maps quote their names too.
+					encodeObject(sb, m[key], forceQuoteName);
 					i++;
 				}
 				sb.Append('}');
 				return;
+			}
+			if (v is IEnumerable && !(v is Array))
+			{
+				// Lists and other collections are written as arrays.
+				ArrayList list = new ArrayList();
+				foreach (Object o in (IEnumerable)v) list.Add(o);
+				v = list.ToArray();
 			}
 			if (v is Array)
 			{
@@ -157,7 +164,7 @@ namespace Renlera.PreInput.Utils.util
 				for (int i = 0; i < l; i++)
 				{
 					if (i > 0) sb.Append(',');
-					encodeObject(sb, a.GetValue(i));
+					encodeObject(sb, a.GetValue(i), forceQuoteName);
 				}
 				sb.Append(']');
 				return;
@@ -183,8 +190,8 @@ namespace Renlera.PreInput.Utils.util
 				return;
 			}
 
-			// Numbers and other types use ToString, which follows the current culture.
-			sb.Append(v == null ? "null" : v.ToString());
+			// Numbers and other types use ToString, in the invariant culture where they take one.
+			sb.Append(v == null ? "null" : v is IFormattable ? ((IFormattable)v).ToString(null, System.Globalization.CultureInfo.InvariantCulture) : v.ToString());
 			return;
 		}
 

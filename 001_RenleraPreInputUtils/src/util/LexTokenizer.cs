@@ -251,12 +251,12 @@ namespace Renlera.PreInput.Utils.util
 						{//科学计数法
 							c = 0;
 							Boolean ne;
-							if ((ne = read() == '-')) c = 0;
+							if ((ne = read() == '-') || c == '+') c = 0;
 							// Example: "1.5e-3" is rebuilt as "1.5E-3" before double.Parse; a '+'
-							// after E is not consumed.
-							return double.Parse(i + '.' + f + 'E' + (ne ? "-" : "") + getWord("0-9"));
+							// after E is consumed and left out.
+							return double.Parse(i + '.' + f + 'E' + (ne ? "-" : "") + getWord("0-9"), System.Globalization.CultureInfo.InvariantCulture);
 						}
-						return double.Parse(i + '.' + f);
+						return double.Parse(i + '.' + f, System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (read() == 'l' || c == 'L')
 					{
@@ -267,14 +267,16 @@ namespace Renlera.PreInput.Utils.util
 					{//科学计数法
 						c = 0;
 						Boolean ne;
-						if ((ne = read() == '-')) c = 0;
-						return double.Parse((i.Length == 0 ? "0" : i) + 'E' + (ne ? "-" : "") + getWord("0-9"));
+						if ((ne = read() == '-') || c == '+') c = 0;
+						return double.Parse((i.Length == 0 ? "0" : i) + 'E' + (ne ? "-" : "") + getWord("0-9"), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else
 					{
 						// The digit word is never empty here because the first character is a
 						// digit.
-						return i.Length == 0 ? 0 : Int32.Parse(i);
+						// Integers beyond the Int32 range come back as Int64.
+						long n = i.Length == 0 ? 0 : Int64.Parse(i);
+						return n > Int32.MaxValue ? (Object)n : (int)n;
 					}
 				}
 				else if (isIdentifierStart((char)c))
@@ -307,21 +309,23 @@ namespace Renlera.PreInput.Utils.util
 						{
 							case 'x':
 								{ //\x00 2位16进行转义
-									c = 0;
+									// The lookahead already holds the first hex digit; the closing
+									// quote is read after the digits.
 									f = readXChar(2);
+									read();
 									break;
 								}
 							case 'u':
 								{ //\u0000 4位16进行转义
-									c = 0;
 									f = readXChar(4);
+									read();
 									break;
 								}
 							case 'n': f = '\n'; break;
 							case 'r': f = '\r'; break;
 							case 't': f = '\t'; break;
 							case '\'': f = '\''; break;
-							case '\b': f = '\b'; break;
+							case 'b': f = '\b'; break;
 							default: break;
 						}
 					}
@@ -334,6 +338,11 @@ namespace Renlera.PreInput.Utils.util
 				}
 				int t1 = c;
 				c = 0;
+				if (t1 == '-' && '0' <= read() && c <= '9')
+				{//负数
+					Object n = getToken();
+					return n is double ? -(double)n : n is long ? -(long)n : (Object)(-(int)n);
+				}
 				if (t1 == '/')
 				{//可能是“//”或“/*”--注释
 					read();
@@ -345,7 +354,9 @@ namespace Renlera.PreInput.Utils.util
 					}
 					else if (c == '*')
 					{//是/*注释
-						while ((c = 0) == 0 && (read() != '*' || ((c = 0) == 0 && read() != '/')) && c > 0) ;
+						// A '*' that is not followed by '/' is kept, so "**/" ends the comment too.
+						c = 0;
+						while ((read() != '*' || ((c = 0) == 0 && read() != '/')) && c > 0 && (c == '*' || (c = 0) == 0)) ;
 						c = 0;
 						continue;
 					}
