@@ -18,7 +18,7 @@ for i in 1 2 3 4 5 6 7 8 9 10; do
     (echo > /dev/tcp/127.0.0.1/18231) 2>/dev/null && break || sleep 0.5
 done
 
-cd "$top/002_norlateciKeyHelper/bin/Debug/net48"
+cd "$top/norlatec.iKeyHelper/bin/Debug/net48"
 if [ -n "$DISPLAY" ]; then
     mono iKeyHelper.exe "$@"
 else

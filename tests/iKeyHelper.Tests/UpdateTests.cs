@@ -45,7 +45,7 @@ namespace iKeyHelper.Tests
             server.Json("helper.json", "{\"UpdateUrl\":\"" + server.Url + "iKeyHelperSetup.exe\",\"Ver\":\"1.2.0.0\",\"Info\":\"新版本\"}");
             lock (server.Files) server.Files["iKeyHelperSetup.exe"] = File.ReadAllBytes(Ui.Repo("stubs", "update", "iKeyHelperSetup.exe"));
             string driver = Ui.Repo("tests", "HelperDriver", "bin", "Debug", "net48", "HelperDriver.exe");
-            File.WriteAllText(driver + ".config", File.ReadAllText(Ui.Repo("002_norlateciKeyHelper", "App.config")).Replace("http://127.0.0.1:18231/", server.Url));
+            File.WriteAllText(driver + ".config", File.ReadAllText(Ui.Repo("norlatec.iKeyHelper", "App.config")).Replace("http://127.0.0.1:18231/", server.Url));
 
             var psi = new ProcessStartInfo("mono", driver + " OK");
             psi.UseShellExecute = false;
