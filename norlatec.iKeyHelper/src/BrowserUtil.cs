@@ -22,7 +22,7 @@ namespace norlatec.iKeyHelper
         /// <summary>
         /// 根据系统版本,获取推荐浏览器.
         /// </summary>
-        public String GetRecommendsBrowser(WindowsUitl winUtil)
+        public String GetRecommendsBrowser(WindowsUtil winUtil)
         {
             // The result is used as a key into the configured map, so it must match the configured
             // names exactly.
@@ -374,10 +374,10 @@ namespace norlatec.iKeyHelper
                 }
             }
             //删除Low目录中Content.IE5目录中的文件
-            WindowsUitl winUtil = new WindowsUitl();
+            WindowsUtil winUtil = new WindowsUtil();
             // On Windows 10 both Content.IE5 folders, under Low and at the root, are left alone.
             // This matches the -3 message in CleanCache. The version string must match exactly
-            // what WindowsUitl returns.
+            // what WindowsUtil returns.
             if (!"Windows 10".Equals(winUtil.getCurrWindowsVersion()))
             {
                 //win10中Content.IE5目录受系统保护,所有不操作该目录

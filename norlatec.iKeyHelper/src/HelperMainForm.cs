@@ -43,7 +43,7 @@ namespace norlatec.iKeyHelper
 
 		private BrowserUtil browserUtil = new BrowserUtil();
 
-		private WindowsUitl winUtil = new WindowsUitl();
+		private WindowsUtil winUtil = new WindowsUtil();
 
 		private readonly bool bAutoRun;
 

@@ -207,15 +207,15 @@ namespace iKeyHelper.Tests
         public void WindowsVersionsGetTheNamesTheSettingsUse(int major, int minor, string edition, string name)
         {
             Machine.Windows(major, minor, edition);
-            Assert.Equal(name, new WindowsUitl().getCurrWindowsVersion());
+            Assert.Equal(name, new WindowsUtil().getCurrWindowsVersion());
         }
 
         [Fact]
         public void WithoutItsRegistryKeyTheSystemGivesItsOwnVersion()
         {
             Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-            Assert.Equal(Environment.OSVersion.VersionString, new WindowsUitl().getCurrWindowsVersion());
-            Assert.DoesNotContain(new WindowsUitl().getCurrWindowsVersion(), ConfigurationUtil.GetSupportedOS());
+            Assert.Equal(Environment.OSVersion.VersionString, new WindowsUtil().getCurrWindowsVersion());
+            Assert.DoesNotContain(new WindowsUtil().getCurrWindowsVersion(), ConfigurationUtil.GetSupportedOS());
         }
 
         [Theory]

@@ -11,9 +11,9 @@ namespace norlatec.iKeyHelper
     /// <summary>
     /// 系统信息及ClickOnce(专业版)环境清理
     /// </summary>
-    public class WindowsUitl
+    public class WindowsUtil
     {
-        private LoggerHelper logger = new LoggerHelper(typeof(WindowsUitl), "IKeyHelper");
+        private LoggerHelper logger = new LoggerHelper(typeof(WindowsUtil), "IKeyHelper");
 
         private const string ClickOnceName = "电子口岸预录入客户端";
 
