@@ -521,8 +521,8 @@ namespace norlatec.iKeyHelper
                                                 }
                                             }
                                             //删除cache中的一级文件
-                                            String[] cacheDirFils = Directory.GetFiles(dir + @"\Cache");
-                                            foreach (string cacheChildFile in cacheDirFils)
+                                            String[] cacheDirFiles = Directory.GetFiles(dir + @"\Cache");
+                                            foreach (string cacheChildFile in cacheDirFiles)
                                             {
                                                 try
                                                 {
@@ -558,8 +558,8 @@ namespace norlatec.iKeyHelper
                                                 }
                                             }
                                             //删除cache2中的一级文件
-                                            String[] cacheDirFils = Directory.GetFiles(dir + @"\cache2");
-                                            foreach (string cacheChildFile in cacheDirFils)
+                                            String[] cacheDirFiles = Directory.GetFiles(dir + @"\cache2");
+                                            foreach (string cacheChildFile in cacheDirFiles)
                                             {
                                                 try
                                                 {
@@ -957,9 +957,9 @@ namespace norlatec.iKeyHelper
                                             // 360se6 are collapsed to 360se6 above.
                                             case "360se7":
                                             case "360se8":
-                                                using (RegistryKey chromeKey = key1.OpenSubKey(childKey + @"\shell\open\command"))
+                                                using (RegistryKey key360 = key1.OpenSubKey(childKey + @"\shell\open\command"))
                                                 {
-                                                    string path = formatPath(Convert.ToString(chromeKey.GetValue("")));
+                                                    string path = formatPath(Convert.ToString(key360.GetValue("")));
                                                     if (!File.Exists(path))
                                                     {
                                                         break;
@@ -1028,13 +1028,13 @@ namespace norlatec.iKeyHelper
                 }
 
                 //用来发现搜狗浏览器
-                List<RegistryKey> regKeyList2 = RegUtil.GetUninstallKeys("SogouExplorer");
-                if (regKeyList2.Count > 0)
+                List<RegistryKey> sogouKeyList = RegUtil.GetUninstallKeys("SogouExplorer");
+                if (sogouKeyList.Count > 0)
                 {
                     bool flag = false;
-                    for (int i = 0; i < regKeyList2.Count; i++)
+                    for (int i = 0; i < sogouKeyList.Count; i++)
                     {
-                        using (RegistryKey key = regKeyList2[i])
+                        using (RegistryKey key = sogouKeyList[i])
                         {
                             if (!flag && key != null)
                             {

@@ -329,18 +329,18 @@ namespace norlatec.iKeyHelper
 			else
 			{
 				item.Options = (bOpen ? 1 : 0);
-				int num;
+				int index;
 				if (bOpen)
 				{
-					num = this.listBox.Items.IndexOf(item);
-					if (num >= 0)
+					index = this.listBox.Items.IndexOf(item);
+					if (index >= 0)
 					{
 						for (int i = 0; i < item.SubItems.Count; i++)
 						{
 							string key = item.SubItems[i];
 							if (this.map.ContainsKey(key) && !this.listBox.Items.Contains(this.map[key]))
 							{
-								this.listBox.Items.Insert(num + i + 1, this.map[key]);
+								this.listBox.Items.Insert(index + i + 1, this.map[key]);
 							}
 						}
 					}
@@ -417,18 +417,18 @@ namespace norlatec.iKeyHelper
 		{
 			this.logger.WriteInfoLog("StartCheck");
 			this.SetAllCheckBtnState(false);
-			int num = 0;
-			ListBoxItemEx boxItem = this.map["0"];
-			this.OpenTree(boxItem, true);
+			int checkedCount = 0;
+			ListBoxItemEx systemCategory = this.map["0"];
+			this.OpenTree(systemCategory, true);
 			string currWindowsVersion = this.winUtil.getCurrWindowsVersion();
-			ListBoxItemEx listBoxItemEx = new ListBoxItemEx("01", "", "检测操作系统", "操作系统", "检测操作系统是否满足组件基本需求.", "L01");
-			listBoxItemEx.Parent = boxItem;
-			boxItem.SubItems.Add("01");
-			this.map.Add("01", listBoxItemEx);
+			ListBoxItemEx osItem = new ListBoxItemEx("01", "", "检测操作系统", "操作系统", "检测操作系统是否满足组件基本需求.", "L01");
+			osItem.Parent = systemCategory;
+			systemCategory.SubItems.Add("01");
+			this.map.Add("01", osItem);
 			try
 			{
 				string currWindowsServicePack = this.winUtil.getCurrWindowsServicePack();
-				listBoxItemEx.Result = string.Concat(new string[]
+				osItem.Result = string.Concat(new string[]
 				{
 					currWindowsVersion,
 					" ",
@@ -440,124 +440,124 @@ namespace norlatec.iKeyHelper
 				string supportedOS = ConfigurationUtil.GetSupportedOS();
 				if (supportedOS.IndexOf(currWindowsVersion) >= 0)
 				{
-					listBoxItemEx.ErrorFlag = 0;
+					osItem.ErrorFlag = 0;
 				}
 				else
 				{
-					listBoxItemEx.ErrorFlag = 2;
-					listBoxItemEx.ErrMsg = "您的操作系统不被支持! \n目前安全组件支持Windows 10/Windows 7/Windows XP专业版系统.";
+					osItem.ErrorFlag = 2;
+					osItem.ErrMsg = "您的操作系统不被支持! \n目前安全组件支持Windows 10/Windows 7/Windows XP专业版系统.";
 				}
 			}
 			catch (Exception ex)
 			{
 				this.logger.WriteErrLog("StartCheck:01->", ex);
-				listBoxItemEx.ErrorFlag = 2;
-				listBoxItemEx.ErrMsg = ex.Message;
+				osItem.ErrorFlag = 2;
+				osItem.ErrMsg = ex.Message;
 			}
-			this.InsertItemToListBox(listBoxItemEx, 1);
-			this.SetProgressBar(++num);
-			this.ShowErrBox(listBoxItemEx, true);
-			ListBoxItemEx boxItem2 = this.map["2"];
-			this.OpenTree(boxItem2, true);
+			this.InsertItemToListBox(osItem, 1);
+			this.SetProgressBar(++checkedCount);
+			this.ShowErrBox(osItem, true);
+			ListBoxItemEx networkCategory = this.map["2"];
+			this.OpenTree(networkCategory, true);
 			if (this.scene != 1)
 			{
 				NetUtil netUtil = new NetUtil();
-				ListBoxItemEx listBoxItemEx2 = new ListBoxItemEx("24", "", "检测DNS域名解析", "域名解析", "检测证书对应的域名是否可以正常解析.", "L24");
-				listBoxItemEx2.Parent = boxItem2;
-				boxItem2.SubItems.Add("24");
-				this.map.Add("24", listBoxItemEx2);
+				ListBoxItemEx dnsItem = new ListBoxItemEx("24", "", "检测DNS域名解析", "域名解析", "检测证书对应的域名是否可以正常解析.", "L24");
+				dnsItem.Parent = networkCategory;
+				networkCategory.SubItems.Add("24");
+				this.map.Add("24", dnsItem);
 				try
 				{
-					string text2 = netUtil.WssHostNameDNS();
-					if ("127.0.0.1".Equals(text2))
+					string hostAddress = netUtil.WssHostNameDNS();
+					if ("127.0.0.1".Equals(hostAddress))
 					{
-						listBoxItemEx2.ErrorFlag = 0;
-						listBoxItemEx2.Result = "DNS解析正常.";
+						dnsItem.ErrorFlag = 0;
+						dnsItem.Result = "DNS解析正常.";
 					}
 					else
 					{
-						listBoxItemEx2.ErrorFlag = 2;
-						listBoxItemEx2.Result = "失败!";
-						listBoxItemEx2.ErrMsg = "DNS解析错误.";
+						dnsItem.ErrorFlag = 2;
+						dnsItem.Result = "失败!";
+						dnsItem.ErrMsg = "DNS解析错误.";
 					}
 				}
 				catch (Exception ex)
 				{
 					this.logger.WriteErrLog("StartCheck:24->", ex);
-					listBoxItemEx2.ErrorFlag = 2;
-					listBoxItemEx2.Result = "失败!";
-					listBoxItemEx2.ErrMsg = ex.Message;
+					dnsItem.ErrorFlag = 2;
+					dnsItem.Result = "失败!";
+					dnsItem.ErrMsg = ex.Message;
 				}
-				this.InsertItemToListBox(listBoxItemEx2, 3);
-				this.SetProgressBar(++num);
-				this.ShowErrBox(listBoxItemEx2, true);
-				ListBoxItemEx listBoxItemEx3 = new ListBoxItemEx("02", "", "检测系统环境", "系统环境", "检测系统是否满足启动组件服务的要求.", "L02");
-				listBoxItemEx3.Parent = boxItem;
-				boxItem.SubItems.Add("02");
-				this.map.Add("02", listBoxItemEx3);
+				this.InsertItemToListBox(dnsItem, 3);
+				this.SetProgressBar(++checkedCount);
+				this.ShowErrBox(dnsItem, true);
+				ListBoxItemEx sslItem = new ListBoxItemEx("02", "", "检测系统环境", "系统环境", "检测系统是否满足启动组件服务的要求.", "L02");
+				sslItem.Parent = systemCategory;
+				systemCategory.SubItems.Add("02");
+				this.map.Add("02", sslItem);
 				try
 				{
-					if (listBoxItemEx2.ErrorFlag == 0)
+					if (dnsItem.ErrorFlag == 0)
 					{
 						bool flag = netUtil.SocketWithSSLCheck();
 						if (flag)
 						{
-							listBoxItemEx3.ErrorFlag = 0;
-							listBoxItemEx3.Result = "加密通信正常.";
+							sslItem.ErrorFlag = 0;
+							sslItem.Result = "加密通信正常.";
 						}
 						else
 						{
-							if (listBoxItemEx3.ErrorFlag == 0)
+							if (sslItem.ErrorFlag == 0)
 							{
-								listBoxItemEx3.ErrorFlag = 1;
+								sslItem.ErrorFlag = 1;
 							}
-							listBoxItemEx3.ErrorFlag = 2;
-							listBoxItemEx3.Result = "失败!";
-							listBoxItemEx3.ErrMsg += "Windows SSPI调用失败,或者通信异常!";
+							sslItem.ErrorFlag = 2;
+							sslItem.Result = "失败!";
+							sslItem.ErrMsg += "Windows SSPI调用失败,或者通信异常!";
 						}
 					}
 					else
 					{
-						listBoxItemEx3.ErrorFlag = 1;
-						listBoxItemEx3.Result = "失败!";
-						listBoxItemEx3.ErrMsg = "DNS解析错误,导致改项无法验证,请先执行修复.";
+						sslItem.ErrorFlag = 1;
+						sslItem.Result = "失败!";
+						sslItem.ErrMsg = "DNS解析错误,导致改项无法验证,请先执行修复.";
 					}
 				}
 				catch (Exception ex)
 				{
 					this.logger.WriteErrLog("StartCheck:02->", ex);
-					listBoxItemEx3.ErrorFlag = 2;
-					listBoxItemEx3.Result = "失败!";
-					listBoxItemEx3.ErrMsg += ex.Message;
+					sslItem.ErrorFlag = 2;
+					sslItem.Result = "失败!";
+					sslItem.ErrMsg += ex.Message;
 				}
-				this.InsertItemToListBox(listBoxItemEx3, 2);
-				this.SetProgressBar(++num);
-				this.ShowErrBox(listBoxItemEx3, true);
+				this.InsertItemToListBox(sslItem, 2);
+				this.SetProgressBar(++checkedCount);
+				this.ShowErrBox(sslItem, true);
 			}
-			ListBoxItemEx listBoxItemEx4 = new ListBoxItemEx("03", "", "检测主屏分辨率", "分辨率", "检测屏幕分辨率是否满足单一窗口需要.", "L03");
-			listBoxItemEx4.Parent = boxItem;
-			boxItem.SubItems.Add("03");
-			this.map.Add("03", listBoxItemEx4);
-			int num2 = 0;
-			int num3 = 0;
+			ListBoxItemEx screenItem = new ListBoxItemEx("03", "", "检测主屏分辨率", "分辨率", "检测屏幕分辨率是否满足单一窗口需要.", "L03");
+			screenItem.Parent = systemCategory;
+			systemCategory.SubItems.Add("03");
+			this.map.Add("03", screenItem);
+			int minWidth = 0;
+			int minHeight = 0;
 			try
 			{
-				ConfigurationUtil.GetScreenResolution(out num2, out num3);
+				ConfigurationUtil.GetScreenResolution(out minWidth, out minHeight);
 				this.logger.WriteInfoLog(string.Concat(new object[]
 				{
 					"分辨率检测:配置检测值:",
-					num2,
+					minWidth,
 					"x",
-					num3
+					minHeight
 				}));
 				Size workingArea = this.winUtil.WorkingArea;
 				Size desktopArea = this.winUtil.DesktopArea;
 				this.logger.WriteInfoLog("分辨率检测:工作区:" + workingArea.ToString());
 				this.logger.WriteInfoLog("分辨率检测:实际值:" + desktopArea.ToString());
-				if ((num2 > 0 && num2 > workingArea.Width) || (num3 > 0 && num3 > workingArea.Height))
+				if ((minWidth > 0 && minWidth > workingArea.Width) || (minHeight > 0 && minHeight > workingArea.Height))
 				{
-					listBoxItemEx4.ErrorFlag = 1;
-					listBoxItemEx4.Result = string.Concat(new object[]
+					screenItem.ErrorFlag = 1;
+					screenItem.Result = string.Concat(new object[]
 					{
 						"警告:当前分辨率",
 						desktopArea.Width,
@@ -565,19 +565,19 @@ namespace norlatec.iKeyHelper
 						desktopArea.Height,
 						"不满足单一窗口的要求."
 					});
-					listBoxItemEx4.ErrMsg = string.Concat(new object[]
+					screenItem.ErrMsg = string.Concat(new object[]
 					{
 						"当前系统设置的分辨率过小,\n建议设置大于",
-						Convert.ToInt32((double)num2 * (1.0 * (double)desktopArea.Width / (double)workingArea.Width)),
+						Convert.ToInt32((double)minWidth * (1.0 * (double)desktopArea.Width / (double)workingArea.Width)),
 						"x",
-						Convert.ToInt32((double)num3 * (1.0 * (double)desktopArea.Height / (double)workingArea.Height)),
+						Convert.ToInt32((double)minHeight * (1.0 * (double)desktopArea.Height / (double)workingArea.Height)),
 						"的值,或者缩小网页显示比例查看!"
 					});
 				}
 				else
 				{
-					listBoxItemEx4.ErrorFlag = 0;
-					listBoxItemEx4.Result = string.Concat(new object[]
+					screenItem.ErrorFlag = 0;
+					screenItem.Result = string.Concat(new object[]
 					{
 						"当前分辨率",
 						desktopArea.Width,
@@ -590,33 +590,33 @@ namespace norlatec.iKeyHelper
 			catch (Exception ex)
 			{
 				this.logger.WriteErrLog("StartCheck:03->", ex);
-				listBoxItemEx4.ErrorFlag = 2;
-				listBoxItemEx4.Result = "失败!";
-				listBoxItemEx4.ErrMsg = ex.Message;
+				screenItem.ErrorFlag = 2;
+				screenItem.Result = "失败!";
+				screenItem.ErrMsg = ex.Message;
 			}
-			this.InsertItemToListBox(listBoxItemEx4, (this.scene != 1) ? 3 : 2);
-			this.SetProgressBar(++num);
-			this.ShowErrBox(listBoxItemEx4, true);
-			ListBoxItemEx listBoxItemEx5 = new ListBoxItemEx("21", "", "检测浏览器环境", "浏览器", "检测是否安装了要求的浏览器种类或版本.", "L21");
-			listBoxItemEx5.Parent = boxItem2;
-			boxItem2.SubItems.Add("21");
-			this.map.Add("21", listBoxItemEx5);
+			this.InsertItemToListBox(screenItem, (this.scene != 1) ? 3 : 2);
+			this.SetProgressBar(++checkedCount);
+			this.ShowErrBox(screenItem, true);
+			ListBoxItemEx browserItem = new ListBoxItemEx("21", "", "检测浏览器环境", "浏览器", "检测是否安装了要求的浏览器种类或版本.", "L21");
+			browserItem.Parent = networkCategory;
+			networkCategory.SubItems.Add("21");
+			this.map.Add("21", browserItem);
 			try
 			{
 				Dictionary<string, Browser> allBrowserVers = this.browserUtil.GetAllBrowserVers(true);
-				string text3 = "";
-				string text4 = "";
+				string supportedBrowsers = "";
+				string unsupportedBrowsers = "";
 				foreach (KeyValuePair<string, Browser> current in allBrowserVers)
 				{
 					if (current.Value.IsSupport())
 					{
-						if (text3.Length > 0)
+						if (supportedBrowsers.Length > 0)
 						{
-							text3 += "/";
+							supportedBrowsers += "/";
 						}
-						text3 = string.Concat(new object[]
+						supportedBrowsers = string.Concat(new object[]
 						{
-							text3,
+							supportedBrowsers,
 							current.Value.Name,
 							" ",
 							new Version(current.Value.Version).Major
@@ -624,75 +624,75 @@ namespace norlatec.iKeyHelper
 					}
 					else
 					{
-						if (text4.Length > 0)
+						if (unsupportedBrowsers.Length > 0)
 						{
-							text4 += "/";
+							unsupportedBrowsers += "/";
 						}
-						text4 = string.Concat(new object[]
+						unsupportedBrowsers = string.Concat(new object[]
 						{
-							text4,
+							unsupportedBrowsers,
 							current.Value.Name,
 							" ",
 							new Version(current.Value.Version).Major
 						});
 					}
 				}
-				if (text3.Length > 0)
+				if (supportedBrowsers.Length > 0)
 				{
-					listBoxItemEx5.ErrorFlag = 0;
-					listBoxItemEx5.Result = text3;
+					browserItem.ErrorFlag = 0;
+					browserItem.Result = supportedBrowsers;
 				}
 				else
 				{
-					string text5 = this.browserUtil.GetRecommendsBrowser(this.winUtil);
-					if (text5 == null)
+					string recommendsBrowser = this.browserUtil.GetRecommendsBrowser(this.winUtil);
+					if (recommendsBrowser == null)
 					{
-						text5 = string.Join("/", ConfigurationUtil.GetSupportedBrowser());
+						recommendsBrowser = string.Join("/", ConfigurationUtil.GetSupportedBrowser());
 					}
-					listBoxItemEx5.ErrorFlag = 2;
-					listBoxItemEx5.Result = "失败!";
-					listBoxItemEx5.ErrMsg = "您安装的浏览器均不被支持! 推荐您安装" + text5.Replace("+", "以上版本") + "的浏览器.";
+					browserItem.ErrorFlag = 2;
+					browserItem.Result = "失败!";
+					browserItem.ErrMsg = "您安装的浏览器均不被支持! 推荐您安装" + recommendsBrowser.Replace("+", "以上版本") + "的浏览器.";
 				}
 			}
 			catch (Exception ex)
 			{
 				this.logger.WriteErrLog("StartCheck:21->", ex);
-				listBoxItemEx5.ErrorFlag = 2;
-				listBoxItemEx5.Result = "失败!";
-				listBoxItemEx5.ErrMsg += ex.Message;
+				browserItem.ErrorFlag = 2;
+				browserItem.Result = "失败!";
+				browserItem.ErrMsg += ex.Message;
 			}
-			this.InsertItemToListBox(listBoxItemEx5, 6);
-			this.SetProgressBar(++num);
-			this.ShowErrBox(listBoxItemEx5, true);
+			this.InsertItemToListBox(browserItem, 6);
+			this.SetProgressBar(++checkedCount);
+			this.ShowErrBox(browserItem, true);
 			if (this.scene != 1)
 			{
-				ListBoxItemEx boxItem3 = this.map["1"];
-				this.OpenTree(boxItem3, true);
-				ListBoxItemEx listBoxItemEx6 = new ListBoxItemEx("11", "", "检测卡控件安装", "卡控件", "检测是否已经安装了要求版本的卡控件.", "L11");
-				listBoxItemEx6.Parent = boxItem3;
-				boxItem3.SubItems.Add("11");
-				this.map.Add("11", listBoxItemEx6);
+				ListBoxItemEx keyCategory = this.map["1"];
+				this.OpenTree(keyCategory, true);
+				ListBoxItemEx iKeyItem = new ListBoxItemEx("11", "", "检测卡控件安装", "卡控件", "检测是否已经安装了要求版本的卡控件.", "L11");
+				iKeyItem.Parent = keyCategory;
+				keyCategory.SubItems.Add("11");
+				this.map.Add("11", iKeyItem);
 				IKeyUtil iKeyUtil = new IKeyUtil();
 				try
 				{
 					bool flag2 = iKeyUtil.IsIKeyInstalled();
 					if (flag2)
 					{
-						string text6 = iKeyUtil.GetInstallerVersion();
-						if (text6 == null || string.IsNullOrEmpty(text6))
+						string installerVersion = iKeyUtil.GetInstallerVersion();
+						if (installerVersion == null || string.IsNullOrEmpty(installerVersion))
 						{
-							text6 = "1.0.0.0";
+							installerVersion = "1.0.0.0";
 						}
-						string text7 = this.CheckIKeyUpdate(text6);
-						if (text7 != null && !string.IsNullOrEmpty(text7))
+						string newVersion = this.CheckIKeyUpdate(installerVersion);
+						if (newVersion != null && !string.IsNullOrEmpty(newVersion))
 						{
-							listBoxItemEx6.ErrorFlag = listBoxItemEx6.Options;
-							listBoxItemEx6.Result = string.Concat(new string[]
+							iKeyItem.ErrorFlag = iKeyItem.Options;
+							iKeyItem.Result = string.Concat(new string[]
 							{
 								"卡控件有更新,新版本:",
-								text7,
+								newVersion,
 								"! ",
-								(listBoxItemEx6.ErrorFlag == 2) ? "请务必" : "您可以",
+								(iKeyItem.ErrorFlag == 2) ? "请务必" : "您可以",
 								"使用[",
 								this.fix_btn.Text.Trim(),
 								"]安装!"
@@ -700,84 +700,84 @@ namespace norlatec.iKeyHelper
 						}
 						else
 						{
-							listBoxItemEx6.ErrorFlag = 0;
-							listBoxItemEx6.Result = "卡控件安装正常!安装包版本:" + text6 + "版";
+							iKeyItem.ErrorFlag = 0;
+							iKeyItem.Result = "卡控件安装正常!安装包版本:" + installerVersion + "版";
 						}
 					}
 					else
 					{
-						listBoxItemEx6.ErrorFlag = 2;
-						listBoxItemEx6.Result = "失败!";
-						listBoxItemEx6.ErrMsg = "卡控件未安装或安装错误.请执行[" + this.restart_btn.Text.Trim() + "]进行修复.";
+						iKeyItem.ErrorFlag = 2;
+						iKeyItem.Result = "失败!";
+						iKeyItem.ErrMsg = "卡控件未安装或安装错误.请执行[" + this.restart_btn.Text.Trim() + "]进行修复.";
 					}
 				}
 				catch (Exception ex)
 				{
 					this.logger.WriteErrLog("StartCheck:11->", ex);
-					listBoxItemEx6.ErrorFlag = 2;
-					listBoxItemEx6.Result = "失败!";
-					listBoxItemEx6.ErrMsg += ex.Message;
+					iKeyItem.ErrorFlag = 2;
+					iKeyItem.Result = "失败!";
+					iKeyItem.ErrMsg += ex.Message;
 				}
-				this.InsertItemToListBox(listBoxItemEx6, -1);
-				this.SetProgressBar(++num);
-				this.ShowErrBox(listBoxItemEx6, true);
-				ListBoxItemEx listBoxItemEx7 = new ListBoxItemEx("12", "", "检测卡控件服务", "控件服务", "检测并安全组件的服务状态是否正常.", "L12");
-				listBoxItemEx7.Parent = boxItem3;
-				boxItem3.SubItems.Add("12");
-				this.map.Add("12", listBoxItemEx7);
-				int num5 = iKeyUtil.IsServiceStatusOK();
+				this.InsertItemToListBox(iKeyItem, -1);
+				this.SetProgressBar(++checkedCount);
+				this.ShowErrBox(iKeyItem, true);
+				ListBoxItemEx serviceItem = new ListBoxItemEx("12", "", "检测卡控件服务", "控件服务", "检测并安全组件的服务状态是否正常.", "L12");
+				serviceItem.Parent = keyCategory;
+				keyCategory.SubItems.Add("12");
+				this.map.Add("12", serviceItem);
+				int serviceStatus = iKeyUtil.IsServiceStatusOK();
 				try
 				{
-					if (listBoxItemEx6.ErrorFlag == 0 || listBoxItemEx6.Options == 1 || listBoxItemEx6.Options == 2)
+					if (iKeyItem.ErrorFlag == 0 || iKeyItem.Options == 1 || iKeyItem.Options == 2)
 					{
-						if (num5 == 0)
+						if (serviceStatus == 0)
 						{
-							listBoxItemEx7.ErrorFlag = 0;
-							listBoxItemEx7.Result = "安全控件服务正常!";
+							serviceItem.ErrorFlag = 0;
+							serviceItem.Result = "安全控件服务正常!";
 						}
 						else
 						{
-							listBoxItemEx7.ErrorFlag = 2;
-							listBoxItemEx7.Result = "失败!";
-							if (num5 == -1)
+							serviceItem.ErrorFlag = 2;
+							serviceItem.Result = "失败!";
+							if (serviceStatus == -1)
 							{
-								listBoxItemEx7.ErrMsg = "卡控件服务未启动,请点\"" + this.restart_btn.Text.Trim() + "\"按钮解决!";
+								serviceItem.ErrMsg = "卡控件服务未启动,请点\"" + this.restart_btn.Text.Trim() + "\"按钮解决!";
 							}
-							else if (num5 == -2)
+							else if (serviceStatus == -2)
 							{
-								listBoxItemEx7.ErrMsg = "卡控件进程未找到,请点\"" + this.restart_btn.Text.Trim() + "\"按钮解决!";
+								serviceItem.ErrMsg = "卡控件进程未找到,请点\"" + this.restart_btn.Text.Trim() + "\"按钮解决!";
 							}
-							else if (num5 == -3)
+							else if (serviceStatus == -3)
 							{
-								listBoxItemEx7.ErrMsg = "卡控件服务未安装或被破坏,请点\"" + this.restart_btn.Text.Trim() + "\"按钮解决!";
+								serviceItem.ErrMsg = "卡控件服务未安装或被破坏,请点\"" + this.restart_btn.Text.Trim() + "\"按钮解决!";
 							}
 							else
 							{
-								listBoxItemEx7.ErrMsg = "卡控件服务出现未知的问题!";
+								serviceItem.ErrMsg = "卡控件服务出现未知的问题!";
 							}
 						}
 					}
 					else
 					{
-						listBoxItemEx7.ErrorFlag = 2;
-						listBoxItemEx7.Result = "失败!";
-						listBoxItemEx7.ErrMsg = "卡控件服务未安装或安装错误.请先参照上一项处理.";
+						serviceItem.ErrorFlag = 2;
+						serviceItem.Result = "失败!";
+						serviceItem.ErrMsg = "卡控件服务未安装或安装错误.请先参照上一项处理.";
 					}
 				}
 				catch (Exception ex)
 				{
 					this.logger.WriteErrLog("StartCheck:12->", ex);
-					listBoxItemEx7.ErrorFlag = 2;
-					listBoxItemEx7.Result = "失败!";
-					listBoxItemEx7.ErrMsg += ex.Message;
+					serviceItem.ErrorFlag = 2;
+					serviceItem.Result = "失败!";
+					serviceItem.ErrMsg += ex.Message;
 				}
-				this.InsertItemToListBox(listBoxItemEx7, -1);
-				this.SetProgressBar(++num);
-				this.ShowErrBox(listBoxItemEx7, true);
-				ListBoxItemEx listBoxItemEx8 = new ListBoxItemEx("13", "", "检测用户卡", "用户卡", "检测用户卡(或U-Key)是否能读取信息.", "L13");
-				listBoxItemEx8.Parent = boxItem3;
-				boxItem3.SubItems.Add("13");
-				this.map.Add("13", listBoxItemEx8);
+				this.InsertItemToListBox(serviceItem, -1);
+				this.SetProgressBar(++checkedCount);
+				this.ShowErrBox(serviceItem, true);
+				ListBoxItemEx cardItem = new ListBoxItemEx("13", "", "检测用户卡", "用户卡", "检测用户卡(或U-Key)是否能读取信息.", "L13");
+				cardItem.Parent = keyCategory;
+				keyCategory.SubItems.Add("13");
+				this.map.Add("13", cardItem);
 				if (this.map["12"].ErrorFlag == 0)
 				{
 					string wssHostName = ConfigurationUtil.GetWssHostName();
@@ -785,7 +785,7 @@ namespace norlatec.iKeyHelper
 					try
 					{
 						CheckWebSocketDelegate checkWebSocketDelegate = new CheckWebSocketDelegate(this.CheckWebSocket);
-						IAsyncResult asyncResult = checkWebSocketDelegate.BeginInvoke(listBoxItemEx8, wssHostName, wssPort, null, null);
+						IAsyncResult asyncResult = checkWebSocketDelegate.BeginInvoke(cardItem, wssHostName, wssPort, null, null);
 						for (int i = 0; i < 10; i++)
 						{
 							if (asyncResult.IsCompleted)
@@ -796,16 +796,16 @@ namespace norlatec.iKeyHelper
 						}
 						for (int i = 0; i < 10; i++)
 						{
-							if (listBoxItemEx8.ErrorFlag == 2 || listBoxItemEx8.ErrorFlag == 0)
+							if (cardItem.ErrorFlag == 2 || cardItem.ErrorFlag == 0)
 							{
 								break;
 							}
 							Thread.Sleep(1000);
 						}
-						if (!asyncResult.IsCompleted || listBoxItemEx8.ErrorFlag == 1)
+						if (!asyncResult.IsCompleted || cardItem.ErrorFlag == 1)
 						{
-							listBoxItemEx8.ErrorFlag = 2;
-							listBoxItemEx8.ErrMsg = string.Concat(new object[]
+							cardItem.ErrorFlag = 2;
+							cardItem.ErrMsg = string.Concat(new object[]
 							{
 								"调用或连接超时,请首先查看安全组件本地日志...\n日志无连接记录,请检查系统防火墙或安全组件是否拦截了",
 								wssPort,
@@ -820,24 +820,24 @@ namespace norlatec.iKeyHelper
 					catch (Exception ex)
 					{
 						this.logger.WriteErrLog("StartCheck:13->", ex);
-						listBoxItemEx8.ErrorFlag = 2;
-						listBoxItemEx8.Result = "失败!";
-						listBoxItemEx8.ErrMsg += ex.Message;
+						cardItem.ErrorFlag = 2;
+						cardItem.Result = "失败!";
+						cardItem.ErrMsg += ex.Message;
 					}
 				}
 				else
 				{
-					listBoxItemEx8.ErrorFlag = 2;
-					listBoxItemEx8.Result = "失败!";
-					listBoxItemEx8.ErrMsg = "卡控件服务启动,无法连接服务.请先参照上一项来处理.";
+					cardItem.ErrorFlag = 2;
+					cardItem.Result = "失败!";
+					cardItem.ErrMsg = "卡控件服务启动,无法连接服务.请先参照上一项来处理.";
 				}
-				this.InsertItemToListBox(listBoxItemEx8, -1);
-				this.SetProgressBar(++num);
-				this.ShowErrBox(listBoxItemEx8, true);
-				this.OpenTree(boxItem3, false);
+				this.InsertItemToListBox(cardItem, -1);
+				this.SetProgressBar(++checkedCount);
+				this.ShowErrBox(cardItem, true);
+				this.OpenTree(keyCategory, false);
 			}
-			this.OpenTree(boxItem, false);
-			this.OpenTree(boxItem2, false);
+			this.OpenTree(systemCategory, false);
+			this.OpenTree(networkCategory, false);
 			this.RefreshListBox();
 			this.SetAllCheckBtnState(true);
 			this.SetRestartBtnState(true);
@@ -868,20 +868,20 @@ namespace norlatec.iKeyHelper
 			this.map.Clear();
 			this.pictureBox1.Items.Clear();
 			this.ShowErrBox(null, false);
-			ListBoxItemEx listBoxItemEx = new ListBoxItemEx("0", Resources.Str_L0_Titel);
-			listBoxItemEx.ImgResName = "L0";
-			this.listBox.Items.Add(listBoxItemEx);
-			this.map.Add("0", listBoxItemEx);
-			ListBoxItemEx listBoxItemEx2 = new ListBoxItemEx("2", Resources.Str_L2_Titel);
-			listBoxItemEx2.ImgResName = "L2";
-			this.listBox.Items.Add(listBoxItemEx2);
-			this.map.Add("2", listBoxItemEx2);
+			ListBoxItemEx systemCategory = new ListBoxItemEx("0", Resources.Str_L0_Titel);
+			systemCategory.ImgResName = "L0";
+			this.listBox.Items.Add(systemCategory);
+			this.map.Add("0", systemCategory);
+			ListBoxItemEx networkCategory = new ListBoxItemEx("2", Resources.Str_L2_Titel);
+			networkCategory.ImgResName = "L2";
+			this.listBox.Items.Add(networkCategory);
+			this.map.Add("2", networkCategory);
 			if (this.scene != 1)
 			{
-				ListBoxItemEx listBoxItemEx3 = new ListBoxItemEx("1", Resources.Str_L1_Titel);
-				listBoxItemEx3.ImgResName = "L1";
-				this.listBox.Items.Add(listBoxItemEx3);
-				this.map.Add("1", listBoxItemEx3);
+				ListBoxItemEx keyCategory = new ListBoxItemEx("1", Resources.Str_L1_Titel);
+				keyCategory.ImgResName = "L1";
+				this.listBox.Items.Add(keyCategory);
+				this.map.Add("1", keyCategory);
 			}
 			this.listBox.Focus();
 		}
@@ -898,11 +898,11 @@ namespace norlatec.iKeyHelper
 
 		private void Fix_QP()
 		{
-			string text = string.Empty;
+			string errors = string.Empty;
 			bool flag = this.winUtil.KillDfsvc();
 			if (!flag)
 			{
-				text += "停止dfsvc.exe进程报错;\r\n";
+				errors += "停止dfsvc.exe进程报错;\r\n";
 			}
 			List<RegistryKey> list = RegUtil.FindUninstallByDisplayName("电子口岸预录入客户端");
 			if (list.Count == 0)
@@ -925,13 +925,13 @@ namespace norlatec.iKeyHelper
 					{
 						Thread.Sleep(500);
 					}
-					string text2 = string.Empty;
+					string keyName = string.Empty;
 					RegistryKey registryKey = list[j];
 					try
 					{
 						string uninstallString = Convert.ToString(registryKey.GetValue("UninstallString"));
 						this.winUtil.UninstallClickOnce(uninstallString);
-						text2 = list[j].Name;
+						keyName = list[j].Name;
 					}
 					finally
 					{
@@ -940,17 +940,17 @@ namespace norlatec.iKeyHelper
 							((IDisposable)registryKey).Dispose();
 						}
 					}
-					if (!string.IsNullOrEmpty(text2))
+					if (!string.IsNullOrEmpty(keyName))
 					{
-						int num = text2.LastIndexOf("\\");
-						using (RegistryKey registryKey2 = RegUtil.OpenSubKey(text2.Substring(0, num), true))
+						int separator = keyName.LastIndexOf("\\");
+						using (RegistryKey parentKey = RegUtil.OpenSubKey(keyName.Substring(0, separator), true))
 						{
-							Console.WriteLine(registryKey2.Name);
-							registryKey = registryKey2.OpenSubKey(text2.Substring(num + 1));
+							Console.WriteLine(parentKey.Name);
+							registryKey = parentKey.OpenSubKey(keyName.Substring(separator + 1));
 							if (registryKey != null)
 							{
 								registryKey.Close();
-								registryKey2.DeleteSubKeyTree(text2.Substring(num + 1));
+								parentKey.DeleteSubKeyTree(keyName.Substring(separator + 1));
 							}
 						}
 					}
@@ -959,26 +959,26 @@ namespace norlatec.iKeyHelper
 			bool flag3 = this.winUtil.CleanOnlineAppCache();
 			if (!flag3)
 			{
-				text += "清理缓存失败;\r\n";
+				errors += "清理缓存失败;\r\n";
 			}
 			if (!this.winUtil.KillDfsvc())
 			{
-				text += "停止dfsvc.exe进程报错;\r\n";
+				errors += "停止dfsvc.exe进程报错;\r\n";
 			}
 			bool flag4 = this.winUtil.DeleteClickOnceApps();
 			if (!flag4)
 			{
-				text += "清理Apps目录内容出错;\r\n";
+				errors += "清理Apps目录内容出错;\r\n";
 			}
 			this.winUtil.DeleteClickOnceStartMenuIcon();
 			this.winUtil.DeleteClickOnceDesktopIcon();
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(errors))
 			{
 				this.ShowMessageBox("专业版环境修复完成!", "完成");
 			}
 			else
 			{
-				this.ShowMessageBox("错误:" + text, "错误");
+				this.ShowMessageBox("错误:" + errors, "错误");
 			}
 		}
 
@@ -987,8 +987,8 @@ namespace norlatec.iKeyHelper
 			List<string> list = new List<string>();
 			foreach (KeyValuePair<string, ListBoxItemEx> current in this.map)
 			{
-				bool flag;
-				bool flag3;
+				bool serviceFailed;
+				bool iKeyFailed;
 				if (current.Value.ErrorFlag == 2 || (current.Value.ErrorFlag == 1 && "11".Equals(current.Value.ID) && (current.Value.Options == 1 || current.Value.Options == 2)))
 				{
 					switch (current.Key)
@@ -1004,22 +1004,22 @@ namespace norlatec.iKeyHelper
 					case "21":
 					{
 						string recommendsBrowser = this.browserUtil.GetRecommendsBrowser(this.winUtil);
-						string text = this.browserUtil.GetBrowserDownloadUrl(recommendsBrowser);
-						string text2 = "未检测到支持的浏览器版本,建议安装";
+						string downloadUrl = this.browserUtil.GetBrowserDownloadUrl(recommendsBrowser);
+						string advice = "未检测到支持的浏览器版本,建议安装";
 						if (recommendsBrowser != null)
 						{
-							text2 = text2 + recommendsBrowser + "浏览器!";
-							if (!string.IsNullOrEmpty(text))
+							advice = advice + recommendsBrowser + "浏览器!";
+							if (!string.IsNullOrEmpty(downloadUrl))
 							{
-								text2 = text2 + " 推荐下载地址:[" + text + "]";
-								Process.Start("explorer.exe", text);
+								advice = advice + " 推荐下载地址:[" + downloadUrl + "]";
+								Process.Start("explorer.exe", downloadUrl);
 							}
 						}
 						else
 						{
-							text2 += "Chrome或FireFox浏览器!";
+							advice += "Chrome或FireFox浏览器!";
 						}
-						list.Add(text2);
+						list.Add(advice);
 						continue;
 					}
 					case "24":
@@ -1041,7 +1041,7 @@ namespace norlatec.iKeyHelper
 							this.IKeyUpdate();
 							continue;
 						}
-						string text3 = ConfigurationUtil.GetIKeyDownloadUrl();
+						string downloadUrl = ConfigurationUtil.GetIKeyDownloadUrl();
 						string iKeyCheckUpdateUrl = ConfigurationUtil.GetIKeyCheckUpdateUrl();
 						if (iKeyCheckUpdateUrl != null && !string.IsNullOrEmpty(iKeyCheckUpdateUrl))
 						{
@@ -1051,7 +1051,7 @@ namespace norlatec.iKeyHelper
 								try
 								{
 									UpdateInfo updateInfo = JsonConvert.DeserializeObject<UpdateInfo>(page);
-									text3 = updateInfo.UpdateUrl;
+									downloadUrl = updateInfo.UpdateUrl;
 								}
 								catch (JsonException ex)
 								{
@@ -1059,21 +1059,21 @@ namespace norlatec.iKeyHelper
 								}
 							}
 						}
-						Clipboard.SetDataObject(text3);
-						Process.Start("explorer.exe", text3);
-						list.Add("未检测到安全组件,请下载并安装安全组件,地址:[" + text3 + "],下载界面已为您打开.");
+						Clipboard.SetDataObject(downloadUrl);
+						Process.Start("explorer.exe", downloadUrl);
+						list.Add("未检测到安全组件,请下载并安装安全组件,地址:[" + downloadUrl + "],下载界面已为您打开.");
 						continue;
 					}
 					case "12":
 						if (!this.map.ContainsKey("11"))
 						{
-							flag3 = true;
+							iKeyFailed = true;
 						}
 						else
 						{
-							flag3 = !(this.map["11"].ErrorFlag == 0);
+							iKeyFailed = !(this.map["11"].ErrorFlag == 0);
 						}
-						if (!flag3)
+						if (!iKeyFailed)
 						{
 							IKeyUtil iKeyUtil = new IKeyUtil();
 							bool flag5 = iKeyUtil.RestartServer(true);
@@ -1090,13 +1090,13 @@ namespace norlatec.iKeyHelper
 					case "13":
 						if (!this.map.ContainsKey("12"))
 						{
-							flag = true;
+							serviceFailed = true;
 						}
 						else
 						{
-							flag = !(this.map["12"].ErrorFlag == 0);
+							serviceFailed = !(this.map["12"].ErrorFlag == 0);
 						}
-						if (!flag)
+						if (!serviceFailed)
 						{
 							if (this.map.ContainsKey("13") && this.map["13"].ErrorFlag != 0 && this.map["13"].ErrMsg.Contains("50200"))
 							{
@@ -1118,16 +1118,16 @@ namespace norlatec.iKeyHelper
 			}
 			if (list.Count > 0)
 			{
-				string text4 = string.Empty;
-				foreach (string current2 in list)
+				string message = string.Empty;
+				foreach (string line in list)
 				{
-					if (text4.Length > 0)
+					if (message.Length > 0)
 					{
-						text4 += "\r\n";
+						message += "\r\n";
 					}
-					text4 += current2;
+					message += line;
 				}
-				this.ShowMessageBox(text4, "修复说明:");
+				this.ShowMessageBox(message, "修复说明:");
 			}
 			else
 			{
@@ -1169,7 +1169,7 @@ namespace norlatec.iKeyHelper
 		private void RestartServer(object sender, EventArgs e)
 		{
 			this.ShowWindow();
-			string text = this.restart_btn.Text;
+			string caption = this.restart_btn.Text;
 			if (this.map.ContainsKey("11") && this.map["11"].ErrorFlag != 0 && this.map["11"].ErrorFlag != -1)
 			{
 				this.ShowMessageBox("尚未安装卡控件!请执行[" + this.fix_btn.Text.Trim() + "]", "提示:");
@@ -1204,7 +1204,7 @@ namespace norlatec.iKeyHelper
 				{
 					this.SetAllCheckBtnState(true);
 					this.restart_btn.Enabled = true;
-					this.restart_btn.Text = text;
+					this.restart_btn.Text = caption;
 					this.AddCheckItems();
 				}
 			}
@@ -1278,10 +1278,10 @@ namespace norlatec.iKeyHelper
 		{
 			if (this.listBox.SelectedIndex >= 0 && this.listBox.Items.Count > 0)
 			{
-				ListBoxItemEx listBoxItemEx = (ListBoxItemEx)this.listBox.Items[this.listBox.SelectedIndex];
-				if (listBoxItemEx.isCategory && ((MouseEventArgs)e).X > 670 && ((MouseEventArgs)e).X < 710)
+				ListBoxItemEx item = (ListBoxItemEx)this.listBox.Items[this.listBox.SelectedIndex];
+				if (item.isCategory && ((MouseEventArgs)e).X > 670 && ((MouseEventArgs)e).X < 710)
 				{
-					this.OpenTree(listBoxItemEx, listBoxItemEx.Options != 1);
+					this.OpenTree(item, item.Options != 1);
 				}
 			}
 		}
@@ -1290,8 +1290,8 @@ namespace norlatec.iKeyHelper
 		{
 			if (this.listBox.SelectedIndex >= 0 && this.listBox.Items.Count > 0)
 			{
-				ListBoxItemEx listBoxItemEx = (ListBoxItemEx)this.listBox.Items[this.listBox.SelectedIndex];
-				if (listBoxItemEx.isCategory && e.X > 670 && e.X < 710)
+				ListBoxItemEx item = (ListBoxItemEx)this.listBox.Items[this.listBox.SelectedIndex];
+				if (item.isCategory && e.X > 670 && e.X < 710)
 				{
 					this.listBox.Cursor = Cursors.Hand;
 				}
@@ -1369,9 +1369,9 @@ namespace norlatec.iKeyHelper
 						this.logger.WriteErrLog("CheckIKeyUpdate->更新信息格式错误,地址:" + iKeyCheckUpdateUrl, ex);
 						return null;
 					}
-					Version version = new Version(this.FormatVerString(updateInfo.Ver));
-					Version version2 = new Version(this.FormatVerString(currVerStr));
-					if (version > version2 && this.map.ContainsKey("11"))
+					Version newVersion = new Version(this.FormatVerString(updateInfo.Ver));
+					Version currVersion = new Version(this.FormatVerString(currVerStr));
+					if (newVersion > currVersion && this.map.ContainsKey("11"))
 					{
 						this.map["11"].ExtParams.Add("UpdateUrl", updateInfo.UpdateUrl);
 						if (updateInfo.Info == null || string.IsNullOrEmpty(updateInfo.Info))
@@ -1413,10 +1413,10 @@ namespace norlatec.iKeyHelper
 					this.logger.WriteErrLog("CheckUpdate->更新信息格式错误,地址:" + iKeyHelperCheckUpdateUrl, ex);
 					return;
 				}
-				Version version = new Version(updateInfo.Ver);
+				Version newVersion = new Version(updateInfo.Ver);
 				string current_version = ConfigurationUtil.IKeyHelperVer();
-				Version version2 = new Version(current_version);
-				if (version > version2)
+				Version currVersion = new Version(current_version);
+				if (newVersion > currVersion)
 				{
 					DialogResult dialogResult = MessageBox.Show(((updateInfo.Info != null && !string.IsNullOrEmpty(updateInfo.Info)) ? (updateInfo.Info + "\r\n") : "") + "是否现在下载更新包?", "更新:", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
 					if (DialogResult.OK == dialogResult)
@@ -1547,14 +1547,14 @@ namespace norlatec.iKeyHelper
 			}
 			else
 			{
-				byte[] array = File.ReadAllBytes(this.scene_file);
-				if (array == null || array.Length != 1)
+				byte[] bytes = File.ReadAllBytes(this.scene_file);
+				if (bytes == null || bytes.Length != 1)
 				{
 					result = 0;
 				}
 				else
 				{
-					result = Convert.ToInt16(array[0]);
+					result = Convert.ToInt16(bytes[0]);
 				}
 			}
 			return result;

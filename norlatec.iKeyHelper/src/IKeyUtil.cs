@@ -34,19 +34,19 @@ namespace norlatec.iKeyHelper
                     String processName = ConfigurationUtil.GetIKeyProcessName();
                     // Ends the service executable and the configured key process before stopping
                     // the service. Kill throws if access is denied.
-                    Process[] ProcessesReceiver = Process.GetProcessesByName("CnRenlera.Pub.WinService");
-                    if (ProcessesReceiver != null || ProcessesReceiver.Length > 0)
+                    Process[] processes = Process.GetProcessesByName("CnRenlera.Pub.WinService");
+                    if (processes != null || processes.Length > 0)
                     {
-                        foreach (Process p in ProcessesReceiver)
+                        foreach (Process p in processes)
                         {
                             p.Kill();
                             logger.WriteInfoLog("RestartServer->服务进程关闭! ProcessID=" + p.Id + ",ProcessName=" + p.ProcessName);
                         }
                     }
-                    ProcessesReceiver = Process.GetProcessesByName(processName);
-                    if (ProcessesReceiver != null || ProcessesReceiver.Length > 0)
+                    processes = Process.GetProcessesByName(processName);
+                    if (processes != null || processes.Length > 0)
                     {
-                        foreach (Process p in ProcessesReceiver)
+                        foreach (Process p in processes)
                         {
                             p.Kill();
                             logger.WriteInfoLog("RestartServer->主程序进程关闭! ProcessID=" + p.Id + ",ProcessName=" + p.ProcessName);

@@ -89,10 +89,10 @@ namespace norlatec.iKeyHelper
             // Gives the background listener a second to start before the client connects.
             System.Threading.Thread.Sleep(1000);
 
-            ClientDelegate demoClient = new ClientDelegate(this.ClientMethod);
+            ClientDelegate client = new ClientDelegate(this.ClientMethod);
             try
             {
-                demoClient.Invoke(port);
+                client.Invoke(port);
             }
             catch
             {

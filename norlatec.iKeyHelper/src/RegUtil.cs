@@ -154,7 +154,7 @@ namespace norlatec.iKeyHelper
                 // Keys that match stay open because they are handed to the caller. Every other key
                 // is closed in the finally block.
                 RegistryKey subKey = parentKey.OpenSubKey(t, false);
-                bool flag = true;
+                bool closeKey = true;
                 try
                 {
                     // This throws NullReferenceException if a subkey vanishes between
@@ -166,12 +166,12 @@ namespace norlatec.iKeyHelper
                     if (s != null && s.Equals(displayName) || s == displayName)
                     {
                         list.Add(subKey);
-                        flag = false;
+                        closeKey = false;
                     }
                 }
                 finally
                 {
-                    if (flag)
+                    if (closeKey)
                     {
                         subKey.Close();
                     }

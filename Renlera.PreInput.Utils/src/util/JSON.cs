@@ -17,7 +17,7 @@ namespace Renlera.PreInput.Utils.util
 		/// 输出符合规范的javascript字符串
 		/// </summary>
 		/// <param name="text">仅支持转义换行符和delim字符，由于Java默认是UTF-8编码，unicode不转义</param>
-		public static void toJsString(StringBuilder sb, String text, char delim, String forecEncodeChars)
+		public static void toJsString(StringBuilder sb, String text, char delim, String forceEncodeChars)
 		{
 			if (text == null)
 			{
@@ -44,7 +44,7 @@ namespace Renlera.PreInput.Utils.util
 						case '\r': sb.Append('\\'); c = 'r'; break;
 						case '\n': sb.Append('\\'); c = 'n'; break;
 						default:
-							if (forecEncodeChars != null && forecEncodeChars.IndexOf(c) >= 0)
+							if (forceEncodeChars != null && forceEncodeChars.IndexOf(c) >= 0)
 							{
 								if (c < 255)
 								{

@@ -123,9 +123,9 @@ namespace Renlera.PreInput.Utils.win
 				}
 				else
 				{
-					String tt = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+					String exePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
 					// Example: args "-min" gives "\"C:\\app.exe\" -min".
-					key.SetValue(regName, "\"" + tt + (args == null ? "\"" : "\" " + args));
+					key.SetValue(regName, "\"" + exePath + (args == null ? "\"" : "\" " + args));
 				}
 			}
 		}
