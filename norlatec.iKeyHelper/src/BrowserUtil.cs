@@ -31,8 +31,7 @@ namespace norlatec.iKeyHelper
             // Returns null when the current Windows version has no configured recommendation.
             if (winBrowserMap.ContainsKey(version))
             {
-                String browserType = winBrowserMap[version];
-                return browserType;
+                return winBrowserMap[version];
             }
             return null;
         }

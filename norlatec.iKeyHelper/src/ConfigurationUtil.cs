@@ -68,8 +68,7 @@ namespace norlatec.iKeyHelper
         /// <returns></returns>
         public static string GetWssHostName()
         {
-            string ret = ConfigurationManager.AppSettings["WssHostName"];
-            return ret;
+            return ConfigurationManager.AppSettings["WssHostName"];
         }
 
         /// <summary>
@@ -100,8 +99,7 @@ namespace norlatec.iKeyHelper
         /// <returns></returns>
         public static string GetIKeyDownloadUrl()
         {
-            string ret = ConfigurationManager.AppSettings["IKeyDownloadUrl"];
-            return ret;
+            return ConfigurationManager.AppSettings["IKeyDownloadUrl"];
         }
 
         /// <summary>
@@ -118,8 +116,7 @@ namespace norlatec.iKeyHelper
             }
             // Entries are separated by '|'. Empty entries, for example from a trailing '|', stay
             // in the array as empty strings.
-            string[] list = ret.Split('|');
-            return list;
+            return ret.Split('|');
         }
 
         /// <summary>
@@ -234,8 +231,7 @@ namespace norlatec.iKeyHelper
         /// <returns></returns>
         public static string GetIKeyCheckUpdateUrl()
         {
-            string ret = ConfigurationManager.AppSettings["IKeyCheckUpdateUrl"];
-            return ret;
+            return ConfigurationManager.AppSettings["IKeyCheckUpdateUrl"];
         }
 
         /// <summary>
@@ -259,8 +255,7 @@ namespace norlatec.iKeyHelper
         /// <returns></returns>
         public static string GetIKeyHelperCheckUpdateUrl()
         {
-            string ret = ConfigurationManager.AppSettings["IKeyHelperCheckUpdateUrl"];
-            return ret;
+            return ConfigurationManager.AppSettings["IKeyHelperCheckUpdateUrl"];
         }
     }
 }

@@ -428,15 +428,7 @@ namespace norlatec.iKeyHelper
 			try
 			{
 				string currWindowsServicePack = this.winUtil.getCurrWindowsServicePack();
-				osItem.Result = string.Concat(new string[]
-				{
-					currWindowsVersion,
-					" ",
-					currWindowsServicePack,
-					" (",
-					this.winUtil.Detect3264(),
-					"bit)"
-				});
+				osItem.Result = currWindowsVersion + " " + currWindowsServicePack + " (" + this.winUtil.Detect3264() + "bit)";
 				string supportedOS = ConfigurationUtil.GetSupportedOS();
 				if (supportedOS.IndexOf(currWindowsVersion) >= 0)
 				{
@@ -499,8 +491,7 @@ namespace norlatec.iKeyHelper
 				{
 					if (dnsItem.ErrorFlag == 0)
 					{
-						bool flag = netUtil.SocketWithSSLCheck();
-						if (flag)
+						if (netUtil.SocketWithSSLCheck())
 						{
 							sslItem.ErrorFlag = 0;
 							sslItem.Result = "加密通信正常.";
@@ -543,13 +534,7 @@ namespace norlatec.iKeyHelper
 			try
 			{
 				ConfigurationUtil.GetScreenResolution(out minWidth, out minHeight);
-				this.logger.WriteInfoLog(string.Concat(new object[]
-				{
-					"分辨率检测:配置检测值:",
-					minWidth,
-					"x",
-					minHeight
-				}));
+				this.logger.WriteInfoLog("分辨率检测:配置检测值:" + minWidth + "x" + minHeight);
 				Size workingArea = this.winUtil.WorkingArea;
 				Size desktopArea = this.winUtil.DesktopArea;
 				this.logger.WriteInfoLog("分辨率检测:工作区:" + workingArea.ToString());
@@ -557,34 +542,15 @@ namespace norlatec.iKeyHelper
 				if ((minWidth > 0 && minWidth > workingArea.Width) || (minHeight > 0 && minHeight > workingArea.Height))
 				{
 					screenItem.ErrorFlag = 1;
-					screenItem.Result = string.Concat(new object[]
-					{
-						"警告:当前分辨率",
-						desktopArea.Width,
-						"x",
-						desktopArea.Height,
-						"不满足单一窗口的要求."
-					});
-					screenItem.ErrMsg = string.Concat(new object[]
-					{
-						"当前系统设置的分辨率过小,\n建议设置大于",
-						Convert.ToInt32((double)minWidth * (1.0 * (double)desktopArea.Width / (double)workingArea.Width)),
-						"x",
-						Convert.ToInt32((double)minHeight * (1.0 * (double)desktopArea.Height / (double)workingArea.Height)),
-						"的值,或者缩小网页显示比例查看!"
-					});
+					screenItem.Result = "警告:当前分辨率" + desktopArea.Width + "x" + desktopArea.Height + "不满足单一窗口的要求.";
+					screenItem.ErrMsg = "当前系统设置的分辨率过小,\n建议设置大于"
+						+ Convert.ToInt32(minWidth * (1.0 * desktopArea.Width / workingArea.Width)) + "x"
+						+ Convert.ToInt32(minHeight * (1.0 * desktopArea.Height / workingArea.Height)) + "的值,或者缩小网页显示比例查看!";
 				}
 				else
 				{
 					screenItem.ErrorFlag = 0;
-					screenItem.Result = string.Concat(new object[]
-					{
-						"当前分辨率",
-						desktopArea.Width,
-						"x",
-						desktopArea.Height,
-						",能正常显示单一窗口页面."
-					});
+					screenItem.Result = "当前分辨率" + desktopArea.Width + "x" + desktopArea.Height + ",能正常显示单一窗口页面.";
 				}
 			}
 			catch (Exception ex)
@@ -614,13 +580,7 @@ namespace norlatec.iKeyHelper
 						{
 							supportedBrowsers += "/";
 						}
-						supportedBrowsers = string.Concat(new object[]
-						{
-							supportedBrowsers,
-							current.Value.Name,
-							" ",
-							new Version(current.Value.Version).Major
-						});
+						supportedBrowsers += current.Value.Name + " " + new Version(current.Value.Version).Major;
 					}
 					else
 					{
@@ -628,13 +588,7 @@ namespace norlatec.iKeyHelper
 						{
 							unsupportedBrowsers += "/";
 						}
-						unsupportedBrowsers = string.Concat(new object[]
-						{
-							unsupportedBrowsers,
-							current.Value.Name,
-							" ",
-							new Version(current.Value.Version).Major
-						});
+						unsupportedBrowsers += current.Value.Name + " " + new Version(current.Value.Version).Major;
 					}
 				}
 				if (supportedBrowsers.Length > 0)
@@ -675,8 +629,7 @@ namespace norlatec.iKeyHelper
 				IKeyUtil iKeyUtil = new IKeyUtil();
 				try
 				{
-					bool flag2 = iKeyUtil.IsIKeyInstalled();
-					if (flag2)
+					if (iKeyUtil.IsIKeyInstalled())
 					{
 						string installerVersion = iKeyUtil.GetInstallerVersion();
 						if (installerVersion == null || string.IsNullOrEmpty(installerVersion))
@@ -687,16 +640,7 @@ namespace norlatec.iKeyHelper
 						if (newVersion != null && !string.IsNullOrEmpty(newVersion))
 						{
 							iKeyItem.ErrorFlag = iKeyItem.Options;
-							iKeyItem.Result = string.Concat(new string[]
-							{
-								"卡控件有更新,新版本:",
-								newVersion,
-								"! ",
-								(iKeyItem.ErrorFlag == 2) ? "请务必" : "您可以",
-								"使用[",
-								this.fix_btn.Text.Trim(),
-								"]安装!"
-							});
+							iKeyItem.Result = "卡控件有更新,新版本:" + newVersion + "! " + ((iKeyItem.ErrorFlag == 2) ? "请务必" : "您可以") + "使用[" + this.fix_btn.Text.Trim() + "]安装!";
 						}
 						else
 						{
@@ -805,12 +749,7 @@ namespace norlatec.iKeyHelper
 						if (!asyncResult.IsCompleted || cardItem.ErrorFlag == 1)
 						{
 							cardItem.ErrorFlag = 2;
-							cardItem.ErrMsg = string.Concat(new object[]
-							{
-								"调用或连接超时,请首先查看安全组件本地日志...\n日志无连接记录,请检查系统防火墙或安全组件是否拦截了",
-								wssPort,
-								"端口."
-							});
+							cardItem.ErrMsg = "调用或连接超时,请首先查看安全组件本地日志...\n日志无连接记录,请检查系统防火墙或安全组件是否拦截了" + wssPort + "端口.";
 						}
 						if (asyncResult.IsCompleted)
 						{
@@ -854,7 +793,7 @@ namespace norlatec.iKeyHelper
 			}
 			catch (Exception ex)
 			{
-				((CnRenlera.Pub.WebSocketLib.net.TCPConnection)webSocketClient).Close();
+				webSocketClient.Close();
 				boxItem.ErrorFlag = 2;
 				boxItem.Result = "失败!";
 				boxItem.ErrMsg = "连接安全组件服务失败!\n" + ex.Message;
@@ -899,8 +838,7 @@ namespace norlatec.iKeyHelper
 		private void Fix_QP()
 		{
 			string errors = string.Empty;
-			bool flag = this.winUtil.KillDfsvc();
-			if (!flag)
+			if (!this.winUtil.KillDfsvc())
 			{
 				errors += "停止dfsvc.exe进程报错;\r\n";
 			}
@@ -937,7 +875,7 @@ namespace norlatec.iKeyHelper
 					{
 						if (registryKey != null)
 						{
-							((IDisposable)registryKey).Dispose();
+							registryKey.Dispose();
 						}
 					}
 					if (!string.IsNullOrEmpty(keyName))
@@ -956,8 +894,7 @@ namespace norlatec.iKeyHelper
 					}
 				}
 			}
-			bool flag3 = this.winUtil.CleanOnlineAppCache();
-			if (!flag3)
+			if (!this.winUtil.CleanOnlineAppCache())
 			{
 				errors += "清理缓存失败;\r\n";
 			}
@@ -965,8 +902,7 @@ namespace norlatec.iKeyHelper
 			{
 				errors += "停止dfsvc.exe进程报错;\r\n";
 			}
-			bool flag4 = this.winUtil.DeleteClickOnceApps();
-			if (!flag4)
+			if (!this.winUtil.DeleteClickOnceApps())
 			{
 				errors += "清理Apps目录内容出错;\r\n";
 			}
@@ -1025,8 +961,7 @@ namespace norlatec.iKeyHelper
 					case "24":
 					{
 						NetUtil netUtil = new NetUtil();
-						bool flag4 = netUtil.FixDNS();
-						if (flag4)
+						if (netUtil.FixDNS())
 						{
 							this.map["24"].Result = "已修复!";
 							this.map["24"].ErrorFlag = 0;
@@ -1076,8 +1011,7 @@ namespace norlatec.iKeyHelper
 						if (!iKeyFailed)
 						{
 							IKeyUtil iKeyUtil = new IKeyUtil();
-							bool flag5 = iKeyUtil.RestartServer(true);
-							if (flag5)
+							if (iKeyUtil.RestartServer(true))
 							{
 								list.Add("组件的服务问题修复成功,请重启您的计算机!");
 							}
@@ -1184,8 +1118,7 @@ namespace norlatec.iKeyHelper
 						this.SetAllCheckBtnState(false);
 						this.restart_btn.Enabled = false;
 						IKeyUtil iKeyUtil = new IKeyUtil();
-						bool flag = iKeyUtil.RestartServer(true);
-						if (flag)
+						if (iKeyUtil.RestartServer(true))
 						{
 							Thread.Sleep(3000);
 							this.ShowMessageBox("重启卡控件服务成功", "提示:");
@@ -1304,10 +1237,7 @@ namespace norlatec.iKeyHelper
 
 		private string FormatVerString(string verStr)
 		{
-			while (verStr.Split(new char[]
-			{
-				'.'
-			}).Length < 4)
+			while (verStr.Split('.').Length < 4)
 			{
 				verStr += ".0";
 			}
@@ -1318,10 +1248,10 @@ namespace norlatec.iKeyHelper
 		{
 			if (this.map["11"].ExtParams.ContainsKey("UpdateUrl"))
 			{
-				DialogResult dialogResult = MessageBox.Show((((string)this.map["11"].ExtParams["Info"] != null && !string.IsNullOrEmpty((string)this.map["11"].ExtParams["Info"])) ? ((string)this.map["11"].ExtParams["Info"] + "\r\n") : "") + "是否现在下载卡控件更新包?", "更新:", (this.map["11"].Options == 2) ? MessageBoxButtons.OK : MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
+				DialogResult dialogResult = MessageBox.Show(((this.map["11"].ExtParams["Info"] != null && !string.IsNullOrEmpty(this.map["11"].ExtParams["Info"])) ? (this.map["11"].ExtParams["Info"] + "\r\n") : "") + "是否现在下载卡控件更新包?", "更新:", (this.map["11"].Options == 2) ? MessageBoxButtons.OK : MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
 				if (DialogResult.OK == dialogResult)
 				{
-					string downloadUrl = (string)this.map["11"].ExtParams["UpdateUrl"];
+					string downloadUrl = this.map["11"].ExtParams["UpdateUrl"];
 					FileInfo fileInfo = this.DownloadFile(downloadUrl);
 					if (fileInfo != null && fileInfo.Exists)
 					{
@@ -1423,8 +1353,7 @@ namespace norlatec.iKeyHelper
 					{
 						try
 						{
-							string updateUrl = updateInfo.UpdateUrl;
-							FileInfo fileInfo = this.DownloadFile(updateUrl);
+							FileInfo fileInfo = this.DownloadFile(updateInfo.UpdateUrl);
 							if (fileInfo != null && fileInfo.Exists)
 							{
 								ProcessStartInfo processStartInfo = new ProcessStartInfo();
@@ -1438,7 +1367,7 @@ namespace norlatec.iKeyHelper
 									processStartInfo.Verb = "runas";
 								}
 								processStartInfo.FileName = fileInfo.FullName;
-								Process process = Process.Start(processStartInfo);
+								Process.Start(processStartInfo);
 								Thread.Sleep(500);
 								base.Dispose();
 								Environment.Exit(0);
@@ -1514,8 +1443,7 @@ namespace norlatec.iKeyHelper
 					{
 						using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
 						{
-							string text = streamReader.ReadToEnd();
-							result = text;
+							result = streamReader.ReadToEnd();
 						}
 					}
 				}
@@ -1530,12 +1458,11 @@ namespace norlatec.iKeyHelper
 
 		private void SaveScene(int scene)
 		{
-			string path = this.scene_file;
 			byte[] contents = new byte[]
 			{
 				Convert.ToByte(scene)
 			};
-			File.WriteAllBytes(path, contents);
+			File.WriteAllBytes(this.scene_file, contents);
 		}
 
 		private int LoadScene()

@@ -191,8 +191,7 @@ namespace norlatec.iKeyHelper
         public String GetInstallerVersion()
         {
             RegUtil ru = new RegUtil();
-            String ver = ru.Get_HKCU_HKLM_Value(@"Software\Renlera\Renlera_Ikey", "InstallerVer");
-            return ver;
+            return ru.Get_HKCU_HKLM_Value(@"Software\Renlera\Renlera_Ikey", "InstallerVer");
         }
 
 
@@ -202,7 +201,7 @@ namespace norlatec.iKeyHelper
         /// </summary>
         public int IsServiceStatusOK()
         {
-            string serverName = ConfigurationUtil.GetIKeyServerName(); ;
+            string serverName = ConfigurationUtil.GetIKeyServerName();
             ServiceController[] services = ServiceController.GetServices();
             foreach (var service in services)
             {

@@ -109,8 +109,7 @@ namespace norlatec.iKeyHelper
             {
                 // EndInvoke rethrows any server error, such as no free port (-1) or a failed
                 // handshake, and that becomes false.
-                bool result = workerMethod.EndInvoke(serverResult);
-                return result;
+                return workerMethod.EndInvoke(serverResult);
             }
             catch
             {

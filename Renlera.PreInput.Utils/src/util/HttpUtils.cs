@@ -38,7 +38,7 @@ namespace Renlera.PreInput.Utils.util
 			}
 			
 			// Ticks make the boundary differ between requests.
-			String bound = "---------------------------" + DateTime.Now.Ticks + "";
+			String bound = "---------------------------" + DateTime.Now.Ticks;
 			// ContentType is set before GetRequestStream, which starts the request.
 			webrequest.ContentType = HasFileParameter(reqParams) ? "multipart/form-data; boundary=" + bound : "application/x-www-form-urlencoded;charset=utf-8";
 			using (Stream os = isGet ? Stream.Null : webrequest.GetRequestStream())
@@ -294,7 +294,6 @@ namespace Renlera.PreInput.Utils.util
 		public static string UrlEncode(String text)
 		{
 			StringBuilder sb = new StringBuilder();
-			char[] tmp = new char[] { ' ' };
 			for (int i = 0; i < text.Length; i++)
 			{
 				char c = text[i];
@@ -325,8 +324,7 @@ namespace Renlera.PreInput.Utils.util
 						// A surrogate pair is encoded as one character, giving its true UTF-8
 						// bytes.
 						int n = char.IsHighSurrogate(c) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]) ? 2 : 1;
-						tmp = text.ToCharArray(i, n);
-						byte[] bb = Encoding.UTF8.GetBytes(tmp);
+						byte[] bb = Encoding.UTF8.GetBytes(text.ToCharArray(i, n));
 						i += n - 1;
 						for (int u = 0; u < bb.Length; u++)
 						{
@@ -352,6 +350,6 @@ namespace Renlera.PreInput.Utils.util
 	.GetBytes("; filename=\"");
 		private static readonly byte[] MultipartBodyDisposition3 = Encoding.UTF8
 	.GetBytes("Content-Type: application/octet-stream");
-		private static readonly byte[] NewLine = new byte[] { (byte)13, (byte)10 };
+		private static readonly byte[] NewLine = new byte[] { 13, 10 };
 	}
 }

@@ -169,7 +169,7 @@ namespace Renlera.PreInput.Utils.util
 				sb.Append(']');
 				return;
 			}
-			if (v is Char || v is char)
+			if (v is char)
 			{
 				toJsString(sb, v.ToString(), '\'');
 				return;
@@ -183,7 +183,7 @@ namespace Renlera.PreInput.Utils.util
 				return;
 			}
 
-			if (v is Boolean || v is Boolean)
+			if (v is Boolean)
 			{
 				// Boolean.ToString gives "True", so it is lower-cased to match JavaScript.
 				sb.Append(v.ToString().ToLower());
