@@ -64,8 +64,8 @@ namespace norlatec.iKeyHelper
                         int hWnd = FindWindow(null, "中国国际贸易单一窗口助手");
                         if (hWnd > 0)
                         {
-                            // 1 is SW_NORMAL, which restores a minimised window.
-                            ShowWindowAsync(hWnd, 1);
+                            // SW_NORMAL restores a minimised window.
+                            ShowWindowAsync(hWnd, SW_NORMAL);
                             SetForegroundWindow(hWnd);
                         }
                     }

@@ -49,8 +49,8 @@ namespace Renlera.PreInput.Utils.util
 								if (c < 255)
 								{
 									int a = c >> 4, b = c & 15;
-									sb.Append("\\x").Append((char)(a >= 10 ? (a - 10 + 65) : (a + 48)))
-									   .Append((char)(b >= 10 ? (b - 10 + 65) : (b + 48)));
+									sb.Append("\\x").Append((char)(a >= 10 ? (a - 10 + 'A') : (a + '0')))
+									   .Append((char)(b >= 10 ? (b - 10 + 'A') : (b + '0')));
 								}
 								else
 								{
@@ -58,10 +58,10 @@ namespace Renlera.PreInput.Utils.util
 									int b = (c >> 8) & 15;
 									int h = (c >> 4) & 15;
 									int l = c & 15;
-									sb.Append("\\u").Append((char)(a >= 10 ? (a - 10 + 65) : (a + 48)))
-									   .Append((char)(b >= 10 ? (b - 10 + 65) : (b + 48)))
-									   .Append((char)(h >= 10 ? (h - 10 + 65) : (h + 48)))
-									   .Append((char)(l >= 10 ? (l - 10 + 65) : (l + 48)));
+									sb.Append("\\u").Append((char)(a >= 10 ? (a - 10 + 'A') : (a + '0')))
+									   .Append((char)(b >= 10 ? (b - 10 + 'A') : (b + '0')))
+									   .Append((char)(h >= 10 ? (h - 10 + 'A') : (h + '0')))
+									   .Append((char)(l >= 10 ? (l - 10 + 'A') : (l + '0')));
 								}
 								continue;
 							}

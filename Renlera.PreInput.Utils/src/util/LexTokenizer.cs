@@ -137,7 +137,7 @@ namespace Renlera.PreInput.Utils.util
 				{
 					// Each digit shifts in four bits; reading stops at the first non-hex
 					// character, so "\x4" gives 4.
-					b = (b << 4) | (c - 48);
+					b = (b << 4) | (c - '0');
 					c = 0;
 				}
 				else if ('a' <= c && c <= 'f')
